@@ -1,0 +1,30 @@
+using System.Runtime.InteropServices;
+
+namespace MDSerialTypeLib
+{
+  public delegate void IP_EventHandler (IMDMasterIP ip_master, uint ip_num, ushort port_num);
+  [ComVisible (true)]
+  internal class MyCallBack : IMDSerialEvents
+  {  
+    public MyCallBack()
+    {
+      
+    }
+   
+    public event ComPortEventHandler SampleEvent;
+    public event IP_EventHandler     IPSampleEvent;
+
+    public void ComDataReady(byte com_num)
+    {
+      // Raised with BeginInvoke so the COM callback returns without waiting for subscribers. No
+      // master object is passed, only the port number.
+      SampleEvent.BeginInvoke(null, com_num, null, null);
+    }
+
+    public void IpDataReady(uint ip_num, ushort port_num)
+    {
+      // Same asynchronous raise for network data, carrying the IP and port but no master object.
+      IPSampleEvent.BeginInvoke(null,ip_num,port_num, null, null);
+    }
+  }
+}

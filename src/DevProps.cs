@@ -137,7 +137,7 @@ namespace mn2
         public void colors_Val(int chan, Color col)
         {
             (my_chart.Plot1.Series.ElementAt(chan * 3)).Color = col;
-            ((my_chart.Plot1.Series.ElementAt(chan * 3) as LineSeries).MarkerFill = col);
+            (my_chart.Plot1.Series.ElementAt(chan * 3) as LineSeries).MarkerFill = col;
             chan_colors[chan] = col;
         }
         public void colors_SP(int chan, Color col)

@@ -11,7 +11,8 @@ namespace mn2
 public enum DEV_TYPE : byte
 	{
 		TERMODAT_INT = 0,		// термодат
-		VAC_FLOAT = 1			// вакууметр
+		VAC_FLOAT = 1,			// вакууметр
+		EVLETRA_INT = 0			// термодат (значение, уставка, мощность)
 	};
 
 	/// <summary>

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace MDSerialTypeLib
 {
-  public delegate void IP_EventHandler (IMDMasterIP ip_master, uint ip_num, ushort port_num);
+  public delegate void ComPortEventHandler (object sender, byte com_num);
   [ComVisible (true)]
   internal class MyCallBack : IMDSerialEvents
   {  

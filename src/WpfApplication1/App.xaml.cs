@@ -1,8 +1,0 @@
-using System.Windows;
-
-namespace WpfApplication1
-{
-  public partial class App : Application
-  {
-  }
-}

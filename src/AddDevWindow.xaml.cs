@@ -74,6 +74,7 @@ namespace mn2
       comboBox2.SelectedIndex = 0;
       comboBox3.SelectedIndex = 0;
       comboBox4.SelectedIndex = 0;
+      comboBox5.SelectedIndex = 3;
       this.Title = "Добавить прибор";
       add_new = true; // Новый прибор
       checkBox_SP_enable.IsChecked = false;

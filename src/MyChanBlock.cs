@@ -59,7 +59,7 @@ namespace mn2
                     }
                 }
                 float val = 0.0f;
-                if (float.TryParse(tb.Text, out val))
+                if (float.TryParse(tb.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
                 {
                     // Clamped to ±31999, e.g. 40000 becomes "31999.0" and 31999 is stored.
                     if (val > 31999.0f)

@@ -246,6 +246,7 @@ namespace mn2
                     // decimal separator only under cultures that use it.
                     if (float.TryParse(kt.Text, out b))
                     {
+                        b = b * 10;
                         if (b > 31999.0f)
                         {
                             b = 31999.0f;
@@ -257,7 +258,7 @@ namespace mn2
 
                         // The value is stored in tenths with the fraction cut off, so 12,5 becomes
                         // 125 and 12,57 becomes 125.
-                        curr_prg_struct_x.prg_hold_time = (short)(b * 10);
+                        curr_prg_struct_x.prg_hold_time = (short)b;
 
                     }
                 }
@@ -311,6 +312,7 @@ namespace mn2
                 float b = 0.0f;
                 if (float.TryParse(kt.Text, out b))
                 {
+                    b = b * 10;
                     if (b > 31999.0f)
                     {
                         b = 31999.0f;
@@ -321,7 +323,7 @@ namespace mn2
                     }
 
                     // For example, 850,5 ºC is stored as 8505.
-                    curr_prg_struct_x.prg_sp = (short)(b * 10);
+                    curr_prg_struct_x.prg_sp = (short)b;
 
                 }
             redraw_step();
@@ -432,8 +434,8 @@ namespace mn2
                 float b = 0.0f;
                 if (float.TryParse(kt.Text, out b))
                 {
-                    // Kp is kept from 0 to 9999 before it is stored in tenths, so 2,5 is stored as
-                    // 25.
+                    // Kp is stored in tenths and kept from 0 to 9999, so 2,5 is stored as 25.
+                    b = b * 10;
                     if (b > 9999.0f)
                     {
                         b = 9999.0f;
@@ -443,7 +445,7 @@ namespace mn2
                         b = 0.0f;
                     }
 
-                    curr_prg_struct_x.prg_kp_num = (short)(b * 10);
+                    curr_prg_struct_x.prg_kp_num = (short)b;
 
                 }
             redraw_step();
@@ -483,6 +485,7 @@ namespace mn2
                 if (float.TryParse(kt.Text, out b))
                 {
                     // Kd uses the same range and tenths scaling as Kp.
+                    b = b * 10;
                     if (b > 9999.0f)
                     {
                         b = 9999.0f;
@@ -492,7 +495,7 @@ namespace mn2
                         b = 0.0f;
                     }
 
-                    curr_prg_struct_x.prg_kd_num = (short)(b * 10);
+                    curr_prg_struct_x.prg_kd_num = (short)b;
 
                 }
             redraw_step();

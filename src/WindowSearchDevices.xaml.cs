@@ -127,7 +127,7 @@ namespace mn2
 
       foreach (ComProps x in SearchComPortList)
       {
-        if (x.dev_search_is_ended)
+        if (x.IsChecked && x.dev_search_is_ended)
           r++;
         if (x.IsChecked)
         {
@@ -139,7 +139,7 @@ namespace mn2
       i = 0;
       foreach (IP_Props x in Search_IP_List)
       {
-        if (x.dev_search_is_ended)
+        if (x.IsChecked && x.dev_search_is_ended)
           i++;
         if (x.IsChecked)
         {
@@ -254,7 +254,7 @@ namespace mn2
             if ((result == 13) || (result == 15))  // 13 - crc, 15 - timeout
             {
               x.dev_search_is_ended = true;
-              return;
+              break;
             }
             // Any other error is counted once, and this address is closed below without a retry.
             // IP requests always use protocol 0.

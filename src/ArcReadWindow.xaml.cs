@@ -39,7 +39,10 @@ namespace mn2
 			this.InitializeComponent();
 
             foreach (var i in MainWindow.MainDevList)
+            {
                 i.source_arcreadwindow = this;
+                tabControl1.Items.Add(new TabItem { Header = i.ModelName, Content = i.my_arc_control });
+            }
 
             dateTimePicker1.Value = DateTime.Now;
             dateTimePicker2.Value = DateTime.Now;
@@ -54,6 +57,15 @@ namespace mn2
             BaseReadBut.Content     = mn2.Properties.Resources.froma_database;
 
 		}
+
+        /// <summary>
+        /// Takes the device archive panels out of their tabs, so the next window can host them again.
+        /// </summary>
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            foreach (TabItem t in tabControl1.Items)
+                t.Content = null;
+        }
 
         /// <summary>
         /// Focuses and selects the clicked cell or row before the grid handles the click. A click

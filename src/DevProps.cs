@@ -51,6 +51,8 @@ namespace mn2
         DateTime ArcStartTime = new DateTime();
         DateTime ArcEndTime = new DateTime();
 
+        // Chart series per channel: value, SP and P for TERMODAT, the value alone otherwise.
+        private int ser_step { get { return dev_type == DEV_TYPE.TERMODAT_INT ? 3 : 1; } }
         public void RecreateBounds()
         {
             CreateAllBounds();
@@ -95,9 +97,7 @@ namespace mn2
                 }
                 else
                 {
-                    // The ×3 stride assumes value/SP/P triples, which exist only for TERMODAT. For
-                    // other multi-channel devices, channel 2 would map to series 3.
-                    my_chart.Plot1.Series.ElementAt((check_ser_list.IndexOf(box) - 1) * 3).Visibility = Visibility.Visible;
+                    my_chart.Plot1.Series.ElementAt((check_ser_list.IndexOf(box) - 1) * ser_step).Visibility = Visibility.Visible;
                 }
             }
             else
@@ -122,7 +122,7 @@ namespace mn2
                 }
                 else
                 {
-                    my_chart.Plot1.Series.ElementAt((check_ser_list.IndexOf(box) - 1) * 3).Visibility = Visibility.Hidden;
+                    my_chart.Plot1.Series.ElementAt((check_ser_list.IndexOf(box) - 1) * ser_step).Visibility = Visibility.Hidden;
                 }
             }
             else
@@ -131,13 +131,13 @@ namespace mn2
             }
         }
         /// <summary>
-        /// colors_Val, colors_SP and colors_P use the ×3 layout to find channel chan's series of
-        /// that kind. They also keep the colour in the per-channel array that is kept for later.
+        /// colors_Val, colors_SP and colors_P use the ser_step layout to find channel chan's series
+        /// of that kind. They also keep the colour in the per-channel array that is kept for later.
         /// </summary>
         public void colors_Val(int chan, Color col)
         {
-            (my_chart.Plot1.Series.ElementAt(chan * 3)).Color = col;
-            (my_chart.Plot1.Series.ElementAt(chan * 3) as LineSeries).MarkerFill = col;
+            (my_chart.Plot1.Series.ElementAt(chan * ser_step)).Color = col;
+            (my_chart.Plot1.Series.ElementAt(chan * ser_step) as LineSeries).MarkerFill = col;
             chan_colors[chan] = col;
         }
         public void colors_SP(int chan, Color col)
@@ -154,7 +154,7 @@ namespace mn2
         }
         public void type_Val(int chan, int type)
         {
-            LineSeries tmp = (LineSeries)my_chart.Plot1.Series.ElementAt(chan * 3);
+            LineSeries tmp = (LineSeries)my_chart.Plot1.Series.ElementAt(chan * ser_step);
             my_chart.DotTypeBox_SelectionChanged(tmp, type);
             chan_ls_marker_type[chan] = type;
         }
@@ -176,7 +176,7 @@ namespace mn2
         /// </summary>
         public void marker_size_Val(int chan, int _size)
         {
-            LineSeries ls = (LineSeries)my_chart.Plot1.Series.ElementAt(chan * 3);
+            LineSeries ls = (LineSeries)my_chart.Plot1.Series.ElementAt(chan * ser_step);
             ls.MarkerSize = _size + 2;
             ls.StrokeThickness = _size + 1;
             chan_ls_marker_size[chan] = _size;
@@ -349,7 +349,8 @@ namespace mn2
                 for_chart_ctrl_P = new ForChartCtrl[channels];
             }
             // With more than one channel, checkbox lists start with an "all" box at index 0. A
-            // channel's box is then at index i+1, so handlers subtract 1 before multiplying by 3.
+            // channel's box is then at index i+1, so handlers subtract 1 before multiplying by the
+            // series step.
             if (channels > 1)
             {
                 CheckBox cb = new CheckBox();
@@ -638,8 +639,7 @@ namespace mn2
             // the open file can be moved, and then reopened at the new path.
             if (Properties.Settings.Default.db_en)
             {
-                // old_db_name is not updated after the move, so later renames compare against the
-                // name that was first opened.
+                // old_db_name follows the file after the move, so a later rename moves it again.
                 if ((Properties.Settings.Default.db_path_str + old_db_name) != (Properties.Settings.Default.db_path_str + db_name))
                 {
                     if (my_connection != null) my_connection.Close();
@@ -655,6 +655,7 @@ namespace mn2
                         }
                     }
                     recreate_db_filenames();
+                    old_db_name = db_name;
                 }
             }
         }
@@ -955,11 +956,13 @@ namespace mn2
             SendArcReadingStage();
         }
         /// <summary>
-        /// Ends an archive read. Every record in arc_dg_list is written to the database, so each
-        /// stop stores the records it read.
+        /// Ends a running archive read and writes the records it read to the database. A call
+        /// while no archive read runs (idle, already stopped, or reading the database) does nothing,
+        /// so a read is stopped and stored once.
         /// </summary>
         private void StopReadingArc(string str)
         {
+            if (!arc_is_reading || worker.IsBusy) return;
             my_arc_control.arc_data_grid.Items.Refresh();
             my_arc_control.status_tb.Text = str;
             BitmapImage bitmap = new BitmapImage();
@@ -988,6 +991,7 @@ namespace mn2
         public void StartBaseReading(DateTime start_time, DateTime end_time)
         {
             arc_dg_list.Clear();
+            arc_is_reading = true;
 
             base_start_time = start_time;
             base_end_time = end_time;
@@ -1032,16 +1036,14 @@ namespace mn2
                         float[] val = new float[channels];
                         float[] val_sp = new float[channels];
                         float[] val_p = new float[channels];
+                        object[] row = ds.Tables[0].Rows[i].ItemArray;
                         for(int j = 0; j < channels; j++)
                         {
-                            val[j] = Convert.ToSingle(ds.Tables[0].Rows[i].ItemArray[j + 1]);
+                            val[j] = base2val(row[j * ser_step + 1]);
                             if(dev_type == DEV_TYPE.TERMODAT_INT)
                             {
-                                // These indices assume columns grouped as all Values, then all
-                                // SPs, then all Ps. The schema written by sql_string_create
-                                // interleaves them per channel.
-                                val_sp[j] = Convert.ToSingle(ds.Tables[0].Rows[i].ItemArray[channels+1+j]);
-                                val_p[j] = Convert.ToSingle(ds.Tables[0].Rows[i].ItemArray[channels*2 + 1 + j]);
+                                val_sp[j] = base2val(row[j * 3 + 2]);
+                                val_p[j] = base2val(row[j * 3 + 3]);
                             }
                             else
                             {
@@ -1049,7 +1051,7 @@ namespace mn2
                                 val_p[j] = 0;
                             }
                         }
-                        arc_dg_list.Add(new dev_data_struct(dt, channels, val, val_sp, val_p, dev_type, 0));
+                        arc_dg_list.Add(new dev_data_struct(dt, channels, val, val_sp, val_p, dev_type, Convert.ToInt32(row[channels * ser_step + 1])));
                         // For example, row 50 of 101 gives 50 / (100/100) = 50%. With exactly one
                         // row the divisor is 0, and the float result is then converted to int.
                         int perc = (int)(i / ((i_max - 1) / 100f));
@@ -1062,6 +1064,13 @@ namespace mn2
                 // This runs on the worker thread, not the UI thread.
                 MessageBox.Show(ex.Message);
             }
+        }
+        /// <summary>
+        /// A NULL cell is the no-data value written by DevType2DataStr4base, so it reads back as −∞.
+        /// </summary>
+        private static float base2val(object cell)
+        {
+            return cell is DBNull ? float.NegativeInfinity : Convert.ToSingle(cell);
         }
         private void worker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
@@ -1077,6 +1086,7 @@ namespace mn2
             set_progr_bar(100);
             my_arc_control.arc_data_grid.Items.Refresh();
             my_arc_control.status_tb.Text = "Чтение завершено. Записей " + arc_dg_list.Count.ToString();
+            arc_is_reading = false;
             source_arcreadwindow.one_is_stop(this);
         }
         /// <summary>
@@ -1349,6 +1359,7 @@ namespace mn2
                                         temp_data2arc_grid_FILEARC();
                                         arc_read_stage = 4;
                                         SendArcReadingStage();
+                                        return;
                                     }
                                 }
                                 else if (tag == 258)
@@ -1362,6 +1373,7 @@ namespace mn2
                                         temp_data2arc_grid_FILEARC();
                                         arc_read_stage = 4;
                                         SendArcReadingStage();
+                                        return;
                                     }
                                 }
                                 else if (tag == 259)//данные
@@ -1497,6 +1509,7 @@ namespace mn2
                                     {
                                         arc_read_stage = 4;
                                         SendArcReadingStage();
+                                        return;
                                     }
                                 }
                                 else
@@ -1505,16 +1518,15 @@ namespace mn2
                                     {
                                         arc_read_stage = 4;
                                         SendArcReadingStage();
+                                        return;
                                     }
                                 }
                                 // Advances past the 2-word tag header and its tag_len bytes of
                                 // payload.
                                 i += 2 + tag_len / 2;
                             }
-                            // The default next step is to read another block of tag data. The
-                            // branches above that already sent a stage-4 request change
-                            // arc_read_stage before this line overwrites it, and the extra request
-                            // is still sent.
+                            // The default next step is to read another block of tag data. A
+                            // branch above that sent a stage-4 request has already returned.
                             arc_read_stage = 6;
                             SendArcReadingStage();
                         }
@@ -1615,8 +1627,8 @@ namespace mn2
                             Boolean flg = true;
                             for (int i = 0; i < channels; i++)
                             {
-                                data_tmp[i] = data[i];
-                                if (data_tmp[i] == 32767) flg = false;
+                                data_tmp[i] = MyCommonFunc.termdata2vals(data[i]);
+                                if (data[i] == 32767) flg = false;
                             }
                             if (flg)
                                 arc_read_stage = 3;

@@ -49,9 +49,9 @@ namespace mn2
         private void combo_size_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (!combo_is_allowed) return;
-            if (type == 0) dp.marker_size_Val(chan_id, combo_size.SelectedIndex);
-            else if (type == 1) dp.marker_size_SP(chan_id, combo_size.SelectedIndex); 
-            else dp.marker_size_P(chan_id, combo_size.SelectedIndex);
+            if (type == 0) dp.marker_size_Val(chan_id, combo_size.SelectedIndex + 1);
+            else if (type == 1) dp.marker_size_SP(chan_id, combo_size.SelectedIndex + 1); 
+            else dp.marker_size_P(chan_id, combo_size.SelectedIndex + 1);
         }
 
         private void color_picker1_SelectedColorChanged2(object sender, RoutedPropertyChangedEventArgs<Nullable<System.Windows.Media.Color>> e)

@@ -66,14 +66,14 @@ namespace mn2
                     while (read_idx < len_in)
                     {
                         Int16 tag = MyCommonFunc.bytes2int16(in_bytes[read_idx + 0], in_bytes[read_idx + 1]);
-                        Int16 rec_len = MyCommonFunc.bytes2int16(in_bytes[read_idx + 2], in_bytes[read_idx + 3]);
+                        int rec_len = MyCommonFunc.bytes2int16(in_bytes[read_idx + 2], in_bytes[read_idx + 3]);
                         // A length of -1 means the record runs to the end of the file. Since
                         // len_in is already reduced by 4, the length becomes total minus read_idx
                         // minus 8. For example, with a 1000-byte file and read_idx 100, rec_len is
                         // 892 and read_idx then lands on 996, which ends the loop.
                         if (rec_len == -1)
                         {//set correct len_in
-                            rec_len = (Int16)(len_in - read_idx - 4);
+                            rec_len = (int)(len_in - read_idx - 4);
                         }
 
                         if (tag == 0x0105)

@@ -400,6 +400,11 @@ namespace mn2
                 return null;
             }
         }
+        // The dialog's page numbers are one-based, so page 0 here is page start_page.
+        public override DocumentPage GetPage(int pageNumber)
+        {
+            return base.GetPage(pageNumber + start_page - 1);
+        }
     }
     public class StoreDataSetPaginator : DocumentPaginator//класс расширяющий класс пагинатор (amazing to tell)
     {
@@ -517,7 +522,7 @@ namespace mn2
                                 dc.DrawText(ft_col_name, point);//рисуем жирным
                                 for (int j = pageStart + 1; j < pageEnd; j++)
                                 {
-                                    if (j > dt.Rows.Count - 1)
+                                    if (j - pageNumber > dt.Rows.Count - 1)
                                     {
                                         break;
                                     }
@@ -544,7 +549,7 @@ namespace mn2
                                 // height.
                                 for (int j = pageStart + 1; j < pageEnd; j++)
                                 {
-                                    if (j > dt.Rows.Count - 1)
+                                    if (j - pageNumber > dt.Rows.Count - 1)
                                     {
                                         break;
                                     }
@@ -559,7 +564,7 @@ namespace mn2
                     // index passes the row count, so the last page is closed under its last row.
                     for (int i = pageStart; i <= pageEnd; i++)
                     {
-                        if (i > dt.Rows.Count)
+                        if (i - pageNumber > dt.Rows.Count)
                         { break; }
                         dc.DrawLine(new Pen(Brushes.Gray, 1), new Point(left_x-5, point.Y), new Point(point.X - 5, point.Y));
                         point.Y += ft.Height + 2;

@@ -64,9 +64,6 @@ namespace mn2
         /// </summary>
         private void refr_image()
         {
-            double actW = plot2.ActualWidth;
-            double actH = plot2.ActualHeight;
-
             // PrintableAreaWidth/Height follow the orientation set in the print ticket, so this
             // runs after PageOrientation is assigned.
             plot2.Width = pd.PrintableAreaWidth;
@@ -74,8 +71,8 @@ namespace mn2
             plot2.UpdateLayout();
             Img1.Source = (ImageSource)plot2.ToBitmap();
 
-            plot2.Width = actW;
-            plot2.Height = actH;
+            plot2.Width = double.NaN;
+            plot2.Height = double.NaN;
             plot2.UpdateLayout();
         }
         private void Settings_button_Click(object sender, RoutedEventArgs e)

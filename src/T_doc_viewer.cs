@@ -451,9 +451,9 @@ namespace mn2
             // rowsPerPage drops to zero or below.
             rowsPerPage = (int)((pageSize.Height - (top_margin + bottom_margin)) / (text.Height + 2));
             rowsPerPage--; // учитываем строку заголовка
-            // dt.Rows.Count includes the header row 0. For example 101 rows at 49 per page give
-            // ceil(101/49) = 3 pages.
-            pageCount = (int)Math.Ceiling((double)dt.Rows.Count / rowsPerPage);
+            // dt.Rows.Count includes the header row 0, and GetPage shows rowsPerPage-1 data rows a
+            // page. For example 147 rows at 49 per page give ceil(146/48) = 4 pages.
+            pageCount = (int)Math.Ceiling((double)(dt.Rows.Count - 1) / (rowsPerPage - 1));
         }
         //вспомогательный метод для получения элемента FormattedText
         private FormattedText GetFormattedText(string text)

@@ -365,6 +365,14 @@ namespace MDSerialTypeLib
         }
 
         /// <summary>
+        /// A request that ended without a proper answer.
+        /// </summary>
+        private static Answer Failed(Request r, ushort result)
+        {
+            return new Answer { Result = result, Dev_adr = r.Dev_adr, Function = r.Function, RegAdr = r.RegAdr };
+        }
+
+        /// <summary>
         /// Checks an answer PDU against its request. An exception answer (function | 0x80) gives
         /// result = its exception code and no words.
         /// </summary>
@@ -424,7 +432,7 @@ namespace MDSerialTypeLib
         /// </summary>
         private Answer ExchangeCom(Line line, Request r)
         {
-            Answer no_answer = new Answer { Result = RES_NO_ANSWER, Dev_adr = r.Dev_adr, Function = r.Function, RegAdr = r.RegAdr };
+            Answer no_answer = Failed(r, RES_NO_ANSWER);
             bool rtu = r.Protocol == PROT_RTU;
             byte[] pdu = RequestPdu(r);
             byte[] adu = new byte[pdu.Length + 1];
@@ -505,7 +513,7 @@ namespace MDSerialTypeLib
         {
             byte[] buf = new byte[256 + 8];
             int got = ReadSerial(sp, buf, 0, 2, deadline);
-            if (got == 0) return new Answer { Result = RES_NO_ANSWER, Dev_adr = r.Dev_adr, Function = r.Function, RegAdr = r.RegAdr };
+            if (got == 0) return Failed(r, RES_NO_ANSWER);
             int total;
             if (got < 2) total = -1;
             else if ((buf[1] & 0x80) != 0) total = 5;
@@ -551,9 +559,9 @@ namespace MDSerialTypeLib
                     else if (c != '\r') sb.Append(c);
                 }
             }
-            if (!started) return new Answer { Result = RES_NO_ANSWER, Dev_adr = r.Dev_adr, Function = r.Function, RegAdr = r.RegAdr };
+            if (!started) return Failed(r, RES_NO_ANSWER);
 
-            Answer bad = new Answer { Result = RES_BAD_FRAME, Dev_adr = r.Dev_adr, Function = r.Function, RegAdr = r.RegAdr };
+            Answer bad = Failed(r, RES_BAD_FRAME);
             string hex = sb.ToString();
             if (!ended || hex.Length % 2 != 0 || hex.Length < 6) return bad;
             byte[] adu = new byte[hex.Length / 2];
@@ -591,7 +599,7 @@ namespace MDSerialTypeLib
         /// </summary>
         private Answer ExchangeIp(Line line, Request r)
         {
-            Answer no_answer = new Answer { Result = RES_NO_ANSWER, Dev_adr = r.Dev_adr, Function = r.Function, RegAdr = r.RegAdr };
+            Answer no_answer = Failed(r, RES_NO_ANSWER);
             byte[] pdu = RequestPdu(r);
             line.TransId++;
             byte[] frame = new byte[7 + pdu.Length];
@@ -638,7 +646,7 @@ namespace MDSerialTypeLib
                 CloseTcp(line);
                 return no_answer;
             }
-            Answer bad = new Answer { Result = RES_BAD_FRAME, Dev_adr = r.Dev_adr, Function = r.Function, RegAdr = r.RegAdr };
+            Answer bad = Failed(r, RES_BAD_FRAME);
             int len = (head[4] << 8) | head[5];
             if (got < 7 || head[0] != frame[0] || head[1] != frame[1] || head[2] != 0 || head[3] != 0 || len < 2 || len > 258)
             {

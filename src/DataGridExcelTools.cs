@@ -1,6 +1,3 @@
-// Stands in for the program's DataGridExcelTools class, which is missing from the repository.
-// Written from its callers (the table and archive "Excel" buttons): the grid is saved as a
-// ';'-separated CSV file that Excel opens.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +8,10 @@ using System.Windows.Controls;
 
 namespace mn2
 {
+    /// <summary>
+    /// The table and archive "Excel" buttons: the grid is saved as a ';'-separated CSV file that
+    /// Excel opens.
+    /// </summary>
     public static class DataGridExcelTools
     {
         /// <summary>

@@ -63,11 +63,17 @@ namespace mn2
             my_chart.set_units(MeasUnits);
         }
         /// <summary>
-        /// Removes this device's panes and menu entries from the main window. This has to be done
-        /// before the device is dropped, or the panels stay docked.
+        /// Removes this device's panes, menu entries and scheme blocks from the main window. This
+        /// has to be done before the device is dropped, or the panels stay docked.
         /// </summary>
         public void ClosePrepare()
         {
+            foreach (PicWindowsTB pwt in MainWindow.myScadaWindow.all_pic_window_list.ToList())
+                if (pwt.c_dp == this)
+                {
+                    MainWindow.myScadaWindow.all_pic_window_list.Remove(pwt);
+                    pwt.Close();
+                }
             if (layoutAnchorablePane_gr != null)
                 if (layoutAnchorablePane_gr.Children.Contains(chart_layout))
                     layoutAnchorablePane_gr.Children.Remove(chart_layout);
@@ -324,6 +330,8 @@ namespace mn2
             my_table.data_grid1.Columns.Clear();
             my_chart.Plot1.Series.Clear();
             my_chart.check_panel.Children.Clear();
+            my_chart.SP_check_panel.Children.Clear();
+            my_chart.P_check_panel.Children.Clear();
             check_ser_list.Clear();
             check_SP_list.Clear();
             check_P_list.Clear();
@@ -859,8 +867,8 @@ namespace mn2
                         chan_data_sp[i] = Single.NegativeInfinity;
                         chan_data_p[i] = Single.NegativeInfinity;
                     }
-                    read_stage = 0;
                 }
+                read_stage = 0;
                 if(add_to_datagrid)
                 {
                     if (!add_data_point()) stop_ascking_fl = true;

@@ -74,11 +74,11 @@ namespace mn2
         }
 
         /// <summary>
-        /// The device's database file name (no folder), from its model name and bus address.
+        /// The device's database file name (no folder), from its model name, link and bus address.
         /// </summary>
         public string db_name_generator()
         {
-            string name = modelname + "_" + adress.ToString();
+            string name = modelname + "_" + FullAdress + "_" + adress.ToString();
             foreach (char c in Path.GetInvalidFileNameChars()) name = name.Replace(c, '_');
             return name + ".mdb";
         }

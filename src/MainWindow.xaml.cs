@@ -180,7 +180,7 @@ namespace mn2
             {
                 foreach (DevProps DP in MainDevList)
                 {
-                    if (DP.Adress == COM_Code - 100 && DP.com_num == com_p)
+                    if (DP.Adress == COM_Code - 100 && DP.com_num == com_p && DP.type == 0)
                     {
                         // Every device that matches both address and port gets the data, so two
                         // list entries with the same address on one port both handle the same
@@ -196,7 +196,7 @@ namespace mn2
             {
                 foreach (DevProps DP in MainDevList)
                 {
-                    if (DP.Adress == COM_Code-256 - 100 && DP.com_num == com_p)
+                    if (DP.Adress == COM_Code-256 - 100 && DP.com_num == com_p && DP.type == 0)
                     {
                         DP.ArcReaderHandler (ErrCode1, Dev_adr);
                         
@@ -444,7 +444,7 @@ namespace mn2
                     so.MaxT = win_scada.maxT;
                     so.MinT = win_scada.minT;
                     // The widget's device is stored as an index, so MainDevList must keep the same
-                    // order from save to load. A device that is no longer in the list gives -1.
+                    // order from save to load. A deleted device's blocks go with it (ClosePrepare).
                     so.main_idx1 = MainDevList.IndexOf(win_scada.c_dp);
                     so.block_type = win_scada.block_type;
 
@@ -484,8 +484,8 @@ namespace mn2
 
                     foreach (SimpleObj4Scada list3 in List4Deserialize3)
                     {
-                        // An index that is out of range, such as -1 or one beyond a shortened
-                        // device list, throws here. The catch below then stops the rest of the
+                        // An index that is out of range, such as one beyond a device list that
+                        // did not load, throws here. The catch below then stops the rest of the
                         // widgets from loading.
                         PicWindowsTB picWin = new PicWindowsTB(MainDevList.ElementAt(list3.main_idx1), list3.curr_type, list3.curr_chan, list3.name, list3.block_type, list3.MinT, list3.MaxT);
                         picWin.backColor = Color.FromArgb(list3.backColor_a, list3.backColor_r, list3.backColor_g, list3.backColor_b);
@@ -871,8 +871,7 @@ namespace mn2
 
         private void menu_item_survey_Click(object sender, RoutedEventArgs e)
         {
-            if (survey_is_on == false) survey_on(sender, e);  // переключение подменю опроса сетей
-            else survey_off(sender, e);
+            survey_check_box.IsChecked = !survey_is_on;  // переключение подменю опроса сетей
         }
 
         private void survey_on(object sender, RoutedEventArgs e)

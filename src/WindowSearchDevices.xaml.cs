@@ -426,8 +426,8 @@ namespace mn2
 
 
     /// <summary>
-    /// A found unit matches an existing one by address and COM number for type 0, or by IP and port
-    /// for type 1. A match is never added a second time.
+    /// A found unit matches an existing one of its type and address, on the same COM number for
+    /// type 0, or on the same IP and port for type 1. A match is never added a second time.
     /// </summary>
     private void button2_Click(object sender, RoutedEventArgs e)
     {
@@ -439,8 +439,9 @@ namespace mn2
 
           foreach (DevProps dev in MainWindow.MainDevList)
               {
-                  if (((x.type == 0) && (x.adress == dev.adress) && (x.com_num == dev.com_num)) ||
-                      ((x.type == 1) && (x.IP_address == dev.IP_address) && (x.IP_port == dev.IP_port)))
+                  if ((x.type == dev.type) && (x.adress == dev.adress) &&
+                      (((x.type == 0) && (x.com_num == dev.com_num)) ||
+                      ((x.type == 1) && (x.IP_address == dev.IP_address) && (x.IP_port == dev.IP_port))))
                    {
                      // A matching unit with a different channel count is left unchanged, because
                      // its per-channel arrays are sized by that count. Otherwise the existing

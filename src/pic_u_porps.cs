@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -60,6 +61,10 @@ namespace mn2 {
             } else {
                 data_type_combo1.Items.Add("Давление");
             }
+            // The first channel and type are chosen, so a new block never stores -1; for an
+            // existing block fill_chans_init then sets its own.
+            chan_select_combo1.SelectedIndex = 0;
+            data_type_combo1.SelectedIndex = 0;
         }
 
         private void fill_chans_init() {
@@ -72,8 +77,8 @@ namespace mn2 {
             NameTB.Text = par.name1;
             colorBack.SelectedColor = par.backColor;
             colorText.SelectedColor = par.textColor;
-            MaxTB.Text = par.maxT.ToString();
-            MinTB.Text = par.minT.ToString();
+            MaxTB.Text = par.maxT.ToString(CultureInfo.InvariantCulture);
+            MinTB.Text = par.minT.ToString(CultureInfo.InvariantCulture);
 
 
         }
@@ -107,7 +112,7 @@ namespace mn2 {
                     }
                 }
                 float TmpSPF = 0;
-                if (float.TryParse(tb.Text, out TmpSPF)) {
+                if (float.TryParse(tb.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out TmpSPF)) {
                     // Values are kept in -31999..31999. For example, 40000 becomes "31999.0".
                     if (TmpSPF > 31999) {
                         tb.Text = "31999.0";
@@ -128,7 +133,7 @@ namespace mn2 {
             float f = 0f;
             // The limits are clamped again here. Text that fails to parse, such as "-" alone, sets
             // the limit to 0.
-            if (float.TryParse(MaxTB.Text, out f)) {
+            if (float.TryParse(MaxTB.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) {
                 if (f > 31999) {
                     f = 31999;
                 }
@@ -139,7 +144,7 @@ namespace mn2 {
             }
             else par.maxT=0f;
             float f2 = 0f;
-            if (float.TryParse(MinTB.Text, out f2)) {
+            if (float.TryParse(MinTB.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out f2)) {
                 if (f2 > 31999) {
                     f2 = 31999;
                 }

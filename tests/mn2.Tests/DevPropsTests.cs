@@ -46,6 +46,15 @@ namespace mn2.Tests
             Assert.DoesNotContain("/", d.db_name);
             d.adress = 6;
             Assert.NotEqual(d.db_name, d.db_name_generator());
+            // same model and address on two links give two names
+            string on_com1 = d.db_name_generator();
+            d.com_num = 2;
+            Assert.NotEqual(on_com1, d.db_name_generator());
+            d.type = 1;
+            d.IP_address = MyCommonFunc.IPs_to_UInt32(127, 0, 0, 1);
+            string on_ip1 = d.db_name_generator();
+            d.IP_port = 503;
+            Assert.NotEqual(on_ip1, d.db_name_generator());
         }
 
         [Fact]

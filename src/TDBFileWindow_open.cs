@@ -226,10 +226,10 @@ namespace mn2
                                     one_value[ch] = hb << 8;
                                     one_value[ch] += lb & 0xff;
 
-                                    // Scale codes 1 to 4 give 1 to 4 decimal places. Any other
-                                    // code leaves the factor at 0, so every measured value and
-                                    // setpoint reads as 0.
-                                    float mul1 = 0;
+                                    // Scale codes 1 to 4 give 1 to 4 decimal places. Code 0, also
+                                    // the value when the file has no 0x0102 record, and any other
+                                    // code leave the factor at 1.
+                                    float mul1 = 1;
                                     if (arc_scale_mult == 1)
                                         mul1 = 0.1F;
                                     else if (arc_scale_mult == 2)

@@ -313,9 +313,9 @@ namespace mn2
                 }
                 if (pd.PageRangeSelection == System.Windows.Controls.PageRangeSelection.UserPages)
                 {
-                    // Prints the chosen range with its own paginator at font size 24, while the
-                    // preview uses 14.
-                    My_pag pag = new My_pag(pd.PageRange.PageFrom, pd.PageRange.PageTo, tb, new Typeface("Calibri"), 24, marg_left, marg_right, marg_top, marg_bottom, new Size(pd.PrintableAreaWidth, pd.PrintableAreaHeight));
+                    // Prints the chosen range with its own paginator at the preview's font size
+                    // 14, so the chosen page numbers are the preview's pages.
+                    My_pag pag = new My_pag(pd.PageRange.PageFrom, pd.PageRange.PageTo, tb, new Typeface("Calibri"), 14, marg_left, marg_right, marg_top, marg_bottom, new Size(pd.PrintableAreaWidth, pd.PrintableAreaHeight));
                     pd.PrintDocument(pag, "Печать документа...");
                 }
                 else pd.PrintDocument(Document.DocumentPaginator, "Печать документа...");

@@ -278,7 +278,9 @@ namespace mn2
         textBox2.Text = "1";
       else
       {
-        if (ushort.Parse(textBox2.Text) > 255) textBox2.Text = "255";
+        // Pasted text bypasses the digit filter: text that does not parse is set to "255" too.
+        ushort adr;
+        if (!ushort.TryParse(textBox2.Text, out adr) || adr > 255) textBox2.Text = "255";
       }         
     }
 
@@ -288,8 +290,10 @@ namespace mn2
         textBox3.Text = "1";
       else
       {
-        // Caps the channel count at 128; for example, typing "200" becomes "128".
-        if (ushort.Parse(textBox3.Text) > 128) textBox3.Text = "128";
+        // Caps the channel count at 128; for example, typing "200" becomes "128". Pasted text
+        // that does not parse becomes "128" too.
+        ushort chans;
+        if (!ushort.TryParse(textBox3.Text, out chans) || chans > 128) textBox3.Text = "128";
       }    
     }
 
@@ -362,16 +366,21 @@ namespace mn2
         tbox.Text = "1";
       else
       {
-        // Each octet is capped at 255; an empty octet becomes "1".
-        if (ushort.Parse(tbox.Text) > 255) tbox.Text = "255";
+        // Each octet is capped at 255, as is pasted text that does not parse; an empty octet
+        // becomes "1".
+        ushort octet;
+        if (!ushort.TryParse(tbox.Text, out octet) || octet > 255) tbox.Text = "255";
       }     
     }
     private void port_IP_BoxTextChanged(object sender, TextChangedEventArgs e)
     {
       TextBox tbox = sender as TextBox;      
-      // The TCP port box is only refilled when empty; there is no upper clamp here.
+      // The TCP port box is refilled with "1" when empty and capped at 65535, as is pasted text
+      // that does not parse, so the port always fits a ushort.
+      ushort port;
       if (tbox.Text.Length == 0)
         tbox.Text = "1";    
+      else if (!ushort.TryParse(tbox.Text, out port)) tbox.Text = "65535";
     }
     private void ComPortNumSelChange(object sender, SelectionChangedEventArgs e)
     {

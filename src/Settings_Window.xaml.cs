@@ -112,8 +112,8 @@ namespace mn2
         }
 
         /// <summary>
-        /// Both polling fields refuse empty and zero, turning them into 1; with digit-only input,
-        /// text above 65535 makes UInt16.Parse throw.
+        /// Both polling fields refuse empty and zero, turning them into 1; text that does not parse
+        /// as UInt16 (above 65535, or pasted non-digits) is refused the same way.
         /// </summary>
         private void textBox1_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -121,7 +121,8 @@ namespace mn2
             if (tb.Text.Length == 0) tb.Text = "1";
             else
             {
-                if (UInt16.Parse(tb.Text) == 0) tb.Text = "1";
+                UInt16 val;
+                if (!UInt16.TryParse(tb.Text, out val) || val == 0) tb.Text = "1";
             }
         }
 

@@ -387,10 +387,12 @@ namespace mn2
               x.dev_search_prot = 1;
             else
               x.dev_search_prot = 0;
-            // Only the first failure re-sends. The second failure leaves fail_ask_step at 2, which
-            // closes this address below.
+            // Only the first failure re-sends, asking again the question of the current
+            // succ_ask_step. The second failure leaves fail_ask_step at 2, which closes this
+            // address below.
             if (x.fail_ask_step == 0)
-              md_serial.Send2PortD_COM(x.dev_search_adr, 3, 304, 1, x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], 1);
+              md_serial.Send2PortD_COM(x.dev_search_adr, 3, (ushort)(x.succ_ask_step == 0 ? 304 : x.succ_ask_step == 1 ? 319 : 305),
+                                       (short)(x.succ_ask_step == 2 ? 13 : 1), x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], 1);
             x.fail_ask_step++;
           }
           // fail_ask_step > 1 means both protocols failed. succ_ask_step above 0 means the unit
@@ -560,33 +562,37 @@ namespace mn2
     }
 
     /// <summary>
-    /// Keeps the port within 1..65535. An empty box becomes 1. Setting Text here raises TextChanged
-    /// again, which stops once the value needs no change.
+    /// Keeps the port within 1..65535. An empty box becomes 1, and pasted text that does not parse
+    /// becomes 65535. Setting Text here raises TextChanged again, which stops once the value needs
+    /// no change.
     /// </summary>
     private void Box2TextChanged(object sender, TextChangedEventArgs e)
     {
       TextBox text_box = sender as TextBox;
+      UInt32 port;
       if (text_box.Text.Length == 0)
         text_box.Text = "1";
       else
       {
-        if (UInt32.Parse(text_box.Text) > 65535)
+        if (!UInt32.TryParse(text_box.Text, out port) || port > 65535)
           text_box.Text = "65535";
-        else if (UInt32.Parse(text_box.Text) == 0)
+        else if (port == 0)
           text_box.Text = "1";
       }
     }
     /// <summary>
-    /// Keeps an address octet within 0..255. An empty box becomes 1.
+    /// Keeps an address octet within 0..255. An empty box becomes 1, and pasted text that does not
+    /// parse becomes 255.
     /// </summary>
     private void Box1TextChanged(object sender, TextChangedEventArgs e)
     {
       TextBox text_box = sender as TextBox;
+      UInt16 octet;
       if (text_box.Text.Length == 0)
         text_box.Text = "1";
       else
       {
-        if (UInt16.Parse(text_box.Text) > 255)
+        if (!UInt16.TryParse(text_box.Text, out octet) || octet > 255)
           text_box.Text = "255";
       }
     }

@@ -128,6 +128,8 @@ namespace mn2
 		{
             if (!arc_read_but_is_reading)
             {
+                // A cleared picker has no date, so nothing is started.
+                if (dateTimePicker1.Value == null || dateTimePicker2.Value == null) return;
                 // если еще не идет чтение из архиваов или базы данных
                 arc_read_but_is_reading  = true;
                 MainArcReadBut.Content  = mn2.Properties.Resources.stop_reading;
@@ -135,8 +137,7 @@ namespace mn2
                 // поставим чтение для подключенных девайсов если не идет чтение
                 foreach (DevProps i in dataGrid_devlist.Items)
                 {
-                    // The picker values are DateTime?, so the casts throw if either picker has
-                    // been cleared.
+                    // The picker values are DateTime?; both were checked above.
                     if (i.ArcReading && !i.arc_is_reading)
                         i.StartArcReading((DateTime)dateTimePicker1.Value,(DateTime)dateTimePicker2.Value);
                 }
@@ -162,6 +163,8 @@ namespace mn2
 		{
 			if (!arc_read_but_is_reading)
 			{
+				// A cleared picker has no date, so nothing is started.
+				if (dateTimePicker1.Value == null || dateTimePicker2.Value == null) return;
 				// если еще не идет чтение из архиваов или базы данных
 				arc_read_but_is_reading = true;
 				BaseReadBut.Content     = mn2.Properties.Resources.stop_reading;

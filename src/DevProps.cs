@@ -1499,7 +1499,7 @@ namespace mn2
                                         int i2 = _len;
                                         // When the tag ends inside this block, only its own
                                         // payload words are copied.
-                                        if (tag_len < (_len - (i + 2))) i2 = 2 + tag_len / 2;
+                                        if (tag_len / 2 < (_len - (i + 2))) i2 = i + 2 + tag_len / 2;
                                         for (int n2 = i + 2; n2 < i2; n2++) window_temp_list.Add(data[n2]);
                                     }
                                 }

@@ -2095,11 +2095,12 @@ namespace mn2
                 }
                 else if (arc_read_stage == 6)
                 {
-                    // The step in seconds comes from the interval box. It starts at 10, but
-                    // TryParse sets it to 0 if the text does not parse. It is negated to step
-                    // backwards, and arc_period is set to the step in ms for the stored records.
+                    // The step in seconds comes from the interval box. Text that does not parse,
+                    // or a step below 1 that would never move the cursor, gives 10. It is negated
+                    // to step backwards, and arc_period is set to the step in ms for the stored
+                    // records.
                     short num2read_time = 10;
-                    short.TryParse(source_arcreadwindow.Interval_textbox.Text, out num2read_time);
+                    if (!short.TryParse(source_arcreadwindow.Interval_textbox.Text, out num2read_time) || num2read_time < 1) num2read_time = 10;
                     arc_period = num2read_time * 1000;
                     num2read_time *= -1;
                     arctable_read_time = arctable_read_time.AddSeconds(num2read_time);

@@ -780,6 +780,7 @@ namespace mn2
                 Int16[] data = new short[_len];
                 if (type == 0) MainWindow.md_serial.GetDataD_COM(out com, out resp, out adr, _len, data, com_num);
                 else MainWindow.md_serial.GetDataD_IP(out com, out resp, out adr, _len, data, IP_address, IP_port);
+                not_resp_cnt = 0;
                 if (dev_type == DEV_TYPE.TERMODAT_INT)
                 {
                     if (read_stage == 0)
@@ -879,8 +880,8 @@ namespace mn2
                     read_stage = 0;
                     cur_status = 0;
                     not_resp_cnt++;
-                    // Polling stops after Fail_max_read missed polls. not_resp_cnt is reset only
-                    // by StartAsking, so misses add up over a polling run.
+                    // Polling stops after Fail_max_read missed polls in a row. Any good reply
+                    // resets not_resp_cnt.
                     if (not_resp_cnt >= Properties.Settings.Default.Fail_max_read) stop_ascking_fl = true;
                     my_table.data_grid1.Items.Refresh();
                 }

@@ -990,12 +990,15 @@ namespace mn2
         public void StopBaseReadingByBut()
         {
             worker.CancelAsync();
-            StopBaseReading();
+            // A running load ends the read itself in worker_RunWorkerCompleted, after its last rows.
+            if (!worker.IsBusy) StopBaseReading();
         }
         DateTime base_start_time, base_end_time;
         /// <summary>
         /// Loads stored rows within the range from the local database on the worker thread,
-        /// replacing what the archive grid shows.
+        /// replacing what the archive grid shows. The worker reads through its own connection and
+        /// hands each row to the UI thread with its progress report, so polling keeps my_connection
+        /// and arc_dg_list is changed on the UI thread only.
         /// </summary>
         public void StartBaseReading(DateTime start_time, DateTime end_time)
         {
@@ -1023,7 +1026,7 @@ namespace mn2
                 // grows with the database size, not with the range.
                 string sql = "SELECT * FROM Data";
 
-                OleDbDataAdapter ad = new OleDbDataAdapter(sql, my_connection);
+                OleDbDataAdapter ad = new OleDbDataAdapter(sql, my_connection.ConnectionString);
                 System.Data.DataSet ds = new System.Data.DataSet();
                 ad.Fill(ds);
 
@@ -1060,11 +1063,10 @@ namespace mn2
                                 val_p[j] = 0;
                             }
                         }
-                        arc_dg_list.Add(new dev_data_struct(dt, channels, val, val_sp, val_p, dev_type, Convert.ToInt32(row[channels * ser_step + 1])));
                         // For example, row 50 of 101 gives 50 / (100/100) = 50%. With exactly one
                         // row the divisor is 0, and the float result is then converted to int.
                         int perc = (int)(i / ((i_max - 1) / 100f));
-                        worker.ReportProgress(perc);
+                        worker.ReportProgress(perc, new dev_data_struct(dt, channels, val, val_sp, val_p, dev_type, Convert.ToInt32(row[channels * ser_step + 1])));
                     }
                 }
             }
@@ -1083,6 +1085,7 @@ namespace mn2
         }
         private void worker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
+            arc_dg_list.Add((dev_data_struct)e.UserState);
             set_progr_bar(e.ProgressPercentage);
         }
 

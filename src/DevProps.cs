@@ -1952,14 +1952,14 @@ namespace mn2
             }//result !=0
         }//точка входа в обработчик
         /// <summary>
-        /// A failed read resends the same stage request, up to 4 retries in a row. The counter is
-        /// reset only by StartArcReading, so retries add up over the whole read.
+        /// A failed read resends the same stage request, up to 4 retries in a row. Any other request
+        /// follows a good reply and resets the counter.
         /// </summary>
         private void fail_read()
         {
             arc_reading_fail++;
             if (arc_reading_fail < 5)
-                SendArcReadingStage();
+                SendArcReadingStage(true);
             else
             {
                 if (archive == 1) temp_data2arc_grid_FILEARC();
@@ -1973,8 +1973,9 @@ namespace mn2
         /// tag 356 + Adress, so it reaches ArcReaderHandler rather than DataR, which uses 100 +
         /// Adress.
         /// </summary>
-        private void SendArcReadingStage()
+        private void SendArcReadingStage(bool retry = false)
         {
+            if (!retry) arc_reading_fail = 0;
             if (archive == 1)
             {
                 if (arc_read_stage == 0)

@@ -780,6 +780,7 @@ namespace mn2
                 Int16[] data = new short[_len];
                 if (type == 0) MainWindow.md_serial.GetDataD_COM(out com, out resp, out adr, _len, data, com_num);
                 else MainWindow.md_serial.GetDataD_IP(out com, out resp, out adr, _len, data, IP_address, IP_port);
+                not_resp_cnt = 0;
                 if (dev_type == DEV_TYPE.TERMODAT_INT)
                 {
                     if (read_stage == 0)
@@ -879,8 +880,8 @@ namespace mn2
                     read_stage = 0;
                     cur_status = 0;
                     not_resp_cnt++;
-                    // Polling stops after Fail_max_read missed polls. not_resp_cnt is reset only
-                    // by StartAsking, so misses add up over a polling run.
+                    // Polling stops after Fail_max_read missed polls in a row. Any good reply
+                    // resets not_resp_cnt.
                     if (not_resp_cnt >= Properties.Settings.Default.Fail_max_read) stop_ascking_fl = true;
                     my_table.data_grid1.Items.Refresh();
                 }
@@ -989,12 +990,15 @@ namespace mn2
         public void StopBaseReadingByBut()
         {
             worker.CancelAsync();
-            StopBaseReading();
+            // A running load ends the read itself in worker_RunWorkerCompleted, after its last rows.
+            if (!worker.IsBusy) StopBaseReading();
         }
         DateTime base_start_time, base_end_time;
         /// <summary>
         /// Loads stored rows within the range from the local database on the worker thread,
-        /// replacing what the archive grid shows.
+        /// replacing what the archive grid shows. The worker reads through its own connection and
+        /// hands each row to the UI thread with its progress report, so polling keeps my_connection
+        /// and arc_dg_list is changed on the UI thread only.
         /// </summary>
         public void StartBaseReading(DateTime start_time, DateTime end_time)
         {
@@ -1022,7 +1026,7 @@ namespace mn2
                 // grows with the database size, not with the range.
                 string sql = "SELECT * FROM Data";
 
-                OleDbDataAdapter ad = new OleDbDataAdapter(sql, my_connection);
+                OleDbDataAdapter ad = new OleDbDataAdapter(sql, my_connection.ConnectionString);
                 System.Data.DataSet ds = new System.Data.DataSet();
                 ad.Fill(ds);
 
@@ -1059,11 +1063,10 @@ namespace mn2
                                 val_p[j] = 0;
                             }
                         }
-                        arc_dg_list.Add(new dev_data_struct(dt, channels, val, val_sp, val_p, dev_type, Convert.ToInt32(row[channels * ser_step + 1])));
                         // For example, row 50 of 101 gives 50 / (100/100) = 50%. With exactly one
                         // row the divisor is 0, and the float result is then converted to int.
                         int perc = (int)(i / ((i_max - 1) / 100f));
-                        worker.ReportProgress(perc);
+                        worker.ReportProgress(perc, new dev_data_struct(dt, channels, val, val_sp, val_p, dev_type, Convert.ToInt32(row[channels * ser_step + 1])));
                     }
                 }
             }
@@ -1082,6 +1085,7 @@ namespace mn2
         }
         private void worker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
+            arc_dg_list.Add((dev_data_struct)e.UserState);
             set_progr_bar(e.ProgressPercentage);
         }
 
@@ -1499,7 +1503,7 @@ namespace mn2
                                         int i2 = _len;
                                         // When the tag ends inside this block, only its own
                                         // payload words are copied.
-                                        if (tag_len < (_len - (i + 2))) i2 = 2 + tag_len / 2;
+                                        if (tag_len / 2 < (_len - (i + 2))) i2 = i + 2 + tag_len / 2;
                                         for (int n2 = i + 2; n2 < i2; n2++) window_temp_list.Add(data[n2]);
                                     }
                                 }
@@ -1948,14 +1952,14 @@ namespace mn2
             }//result !=0
         }//точка входа в обработчик
         /// <summary>
-        /// A failed read resends the same stage request, up to 4 retries in a row. The counter is
-        /// reset only by StartArcReading, so retries add up over the whole read.
+        /// A failed read resends the same stage request, up to 4 retries in a row. Any other request
+        /// follows a good reply and resets the counter.
         /// </summary>
         private void fail_read()
         {
             arc_reading_fail++;
             if (arc_reading_fail < 5)
-                SendArcReadingStage();
+                SendArcReadingStage(true);
             else
             {
                 if (archive == 1) temp_data2arc_grid_FILEARC();
@@ -1969,8 +1973,9 @@ namespace mn2
         /// tag 356 + Adress, so it reaches ArcReaderHandler rather than DataR, which uses 100 +
         /// Adress.
         /// </summary>
-        private void SendArcReadingStage()
+        private void SendArcReadingStage(bool retry = false)
         {
+            if (!retry) arc_reading_fail = 0;
             if (archive == 1)
             {
                 if (arc_read_stage == 0)
@@ -2095,11 +2100,12 @@ namespace mn2
                 }
                 else if (arc_read_stage == 6)
                 {
-                    // The step in seconds comes from the interval box. It starts at 10, but
-                    // TryParse sets it to 0 if the text does not parse. It is negated to step
-                    // backwards, and arc_period is set to the step in ms for the stored records.
+                    // The step in seconds comes from the interval box. Text that does not parse,
+                    // or a step below 1 that would never move the cursor, gives 10. It is negated
+                    // to step backwards, and arc_period is set to the step in ms for the stored
+                    // records.
                     short num2read_time = 10;
-                    short.TryParse(source_arcreadwindow.Interval_textbox.Text, out num2read_time);
+                    if (!short.TryParse(source_arcreadwindow.Interval_textbox.Text, out num2read_time) || num2read_time < 1) num2read_time = 10;
                     arc_period = num2read_time * 1000;
                     num2read_time *= -1;
                     arctable_read_time = arctable_read_time.AddSeconds(num2read_time);

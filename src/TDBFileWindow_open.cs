@@ -51,12 +51,11 @@ namespace mn2
                     Stream my_stream_in;
                     my_stream_in = ofd1.OpenFile();
 
-                    // Only the length is taken here. The bytes are read from the stream opened
-                    // above.
-                    Int64 len_in = (ofd1.OpenFile()).Length;
+                    Int64 len_in = my_stream_in.Length;
 
                     Byte[] in_bytes = new Byte[len_in];
                     my_stream_in.Read(in_bytes, 0, (int)len_in);
+                    my_stream_in.Close();
 
                     read_idx = 0;
                     // The loop bound is cut by 4 so that the 4-byte tag and length header read at
@@ -69,11 +68,11 @@ namespace mn2
                         int rec_len = MyCommonFunc.bytes2int16(in_bytes[read_idx + 2], in_bytes[read_idx + 3]);
                         // A length of -1 means the record runs to the end of the file. Since
                         // len_in is already reduced by 4, the length becomes total minus read_idx
-                        // minus 8. For example, with a 1000-byte file and read_idx 100, rec_len is
-                        // 892 and read_idx then lands on 996, which ends the loop.
+                        // minus 4. For example, with a 1000-byte file and read_idx 100, rec_len is
+                        // 896 and read_idx then lands on 1000, which ends the loop.
                         if (rec_len == -1)
                         {//set correct len_in
-                            rec_len = (int)(len_in - read_idx - 4);
+                            rec_len = (int)(len_in - read_idx);
                         }
 
                         if (tag == 0x0105)

@@ -94,12 +94,12 @@ namespace mn2
                 // they were.
                 if (max_y != Double.MinValue && min_y != Double.MaxValue && max_x != DateTime.MinValue && min_x != DateTime.MaxValue)
                 {
-                    // When every value is the same, the range is padded by a tenth of the value
-                    // itself. A flat 50 gives 45 to 55.
+                    // When every value is the same, the range is padded by a tenth of the value's
+                    // size. A flat 50 gives 45 to 55, and a flat -50 gives -55 to -45.
                     if (max_y == min_y)
                     {
-                        max_y += max_y / 10;
-                        min_y -= min_y / 10;
+                        max_y += Math.Abs(max_y) / 10;
+                        min_y -= Math.Abs(min_y) / 10;
                     }
                     else
                     {
@@ -169,8 +169,8 @@ namespace mn2
             {
                 if (max_y == min_y)
                 {
-                    max_y += max_y / 10;
-                    min_y -= min_y / 10;
+                    max_y += Math.Abs(max_y) / 10;
+                    min_y -= Math.Abs(min_y) / 10;
                 }
                 else
                 {
@@ -302,9 +302,9 @@ namespace mn2
             }
             DateTime dt1 = new DateTime();
             DateTime dt2 = new DateTime();
-            // Value is nullable, so the cast throws if a picker is left empty.
-            dt1 = (DateTime)MaxDTpicker.Value;
-            dt2 = (DateTime)MinDTpicker.Value;
+            // Value is nullable; a picker left empty keeps the axis bound as it is.
+            dt1 = MaxDTpicker.Value ?? DateTime.FromOADate(plot_x_axis.Maximum).AddDays(1);
+            dt2 = MinDTpicker.Value ?? DateTime.FromOADate(plot_x_axis.Minimum).AddDays(1);
             dt1 = dt1.AddDays(-1);
             dt2 = dt2.AddDays(-1);
             plot_x_axis.Maximum = dt1.ToOADate();
@@ -487,8 +487,8 @@ namespace mn2
             {
                 if (max_y == min_y)
                 {
-                    max_y += max_y / 10;
-                    min_y -= min_y / 10;
+                    max_y += Math.Abs(max_y) / 10;
+                    min_y -= Math.Abs(min_y) / 10;
                 }
                 else
                 {

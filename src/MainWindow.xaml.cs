@@ -43,12 +43,16 @@ namespace mn2
         private PrgEdit PrgEdit_wnd;
         private static Xceed.Wpf.AvalonDock.DockingManager docp;
         public static Pic_window myScadaWindow;
+        // Set when the device list or the screen layout file fails to load, so that saving does
+        // not overwrite the file with what was loaded of it. A save that writes the file clears it.
+        private static bool list_load_failed = false;
+        private static bool scada_load_failed = false;
 
         // Инициализируем окно системы
         public MainWindow()
         {
             // If the working folder cannot be set or created, the path is reset to the default and
-            // the window closes. The code after this block still runs during construction.
+            // the window closes. Construction then stops there.
             try
             {
                 InitializeComponent();
@@ -78,6 +82,7 @@ namespace mn2
                 msg += Properties.Settings.Default.db_path_str;
                 MessageBox.Show(msg);
                 Close();
+                return;
             }
 
             Assembly asm = Assembly.GetExecutingAssembly();
@@ -404,17 +409,18 @@ namespace mn2
                 SF.FileName = mn2.Properties.Settings.Default.db_path_str + filename;
                 // The dialog is never shown; it is used only to open the fixed file for writing.
                 // Any exception appears as a message box and the save still continues with the
-                // layout.
+                // layout, unless the layout failed to load.
                 SF.CheckFileExists = true;
                 BinaryFormatter formatter1 = new BinaryFormatter();
                 Stream strm = SF.OpenFile();
                 formatter1.Serialize(strm, List2Serialize);
                 strm.Close();
+                list_load_failed = false;
             }
             catch (Exception e) { MessageBox.Show(e.ToString()); }
 
             // часть относящаяся к экранным формам
-            my_scada_save();
+            if (!scada_load_failed) my_scada_save();
 
 
 
@@ -461,6 +467,7 @@ namespace mn2
                 Stream strm = SF.OpenFile();
                 formatter1.Serialize(strm, List2Serialize3);
                 strm.Close();
+                scada_load_failed = false;
             }
             catch (Exception e) { MessageBox.Show(e.ToString()); }
 
@@ -478,15 +485,14 @@ namespace mn2
                     List<SimpleObj4Scada> List4Deserialize3;
 
                     BinaryFormatter formatter3 = new BinaryFormatter();
-                    Stream strm3 = OF.OpenFile();
-                    List4Deserialize3 = (List<SimpleObj4Scada>)formatter3.Deserialize(strm3);
-                    strm3.Close();
+                    using (Stream strm3 = OF.OpenFile())
+                        List4Deserialize3 = (List<SimpleObj4Scada>)formatter3.Deserialize(strm3);
 
                     foreach (SimpleObj4Scada list3 in List4Deserialize3)
                     {
                         // An index that is out of range, such as one beyond a device list that
                         // did not load, throws here. The catch below then stops the rest of the
-                        // widgets from loading.
+                        // widgets from loading and keeps the file from being overwritten.
                         PicWindowsTB picWin = new PicWindowsTB(MainDevList.ElementAt(list3.main_idx1), list3.curr_type, list3.curr_chan, list3.name, list3.block_type, list3.MinT, list3.MaxT);
                         picWin.backColor = Color.FromArgb(list3.backColor_a, list3.backColor_r, list3.backColor_g, list3.backColor_b);
                         picWin.textColor = Color.FromArgb(list3.textColor_a, list3.textColor_r, list3.textColor_g, list3.textColor_b);
@@ -506,7 +512,7 @@ namespace mn2
                     }
                 }
             }
-            catch (Exception e) { MessageBox.Show(e.ToString()); }
+            catch (Exception e) { scada_load_failed = true; MessageBox.Show(e.ToString()); }
         }
 
 
@@ -517,8 +523,8 @@ namespace mn2
 
         private void LoadData(string filename)
         {
-            // The list is cleared first, so a missing or unreadable file leaves it empty instead
-            // of half loaded.
+            // The list is cleared first, so a missing or unreadable file leaves it empty. A file
+            // that fails to load is not overwritten on exit.
             MainDevList.Clear();
 
             try
@@ -532,9 +538,8 @@ namespace mn2
                     List<DevPropsSimple> List4Deserialize;
 
                     BinaryFormatter formatter1 = new BinaryFormatter();
-                    Stream strm = OF.OpenFile();
-                    List4Deserialize = (List<DevPropsSimple>)formatter1.Deserialize(strm);
-                    strm.Close();
+                    using (Stream strm = OF.OpenFile())
+                        List4Deserialize = (List<DevPropsSimple>)formatter1.Deserialize(strm);
 
                     foreach (DevPropsSimple DPsimple in List4Deserialize)
                     {
@@ -546,7 +551,7 @@ namespace mn2
                     }
                 }
             }
-            catch (Exception e) { MessageBox.Show(e.ToString()); }
+            catch (Exception e) { list_load_failed = true; MessageBox.Show(e.ToString()); }
 
         }
 
@@ -618,7 +623,8 @@ namespace mn2
         {
             //все парсинги банальны - от родителя к детям
             DataGrid DG = (DataGrid)dg_context_menu.PlacementTarget;
-            // Uses the first selected cell, so the context menu needs a selection or this throws.
+            // Uses the first selected cell; with no selection there is nothing to edit.
+            if (DG.SelectedCells.Count == 0) return;
             DevProps DP = (DevProps)DG.SelectedCells[0].Item;
             AddDevWindow wnd = new AddDevWindow(DP);
             wnd.ShowDialog();
@@ -804,12 +810,14 @@ namespace mn2
 
         /// <summary>
         /// Runs after closing is confirmed. The widget window is closed before the save and the
-        /// widget list is saved along with the devices.
+        /// widget list is saved along with the devices. A window closed during construction, or
+        /// a device list that failed to load, saves nothing.
         /// </summary>
         private void MW_closed(object sender, EventArgs e)
         {
+            if (myScadaWindow == null) return;
             myScadaWindow.Close();
-            SaveData(listfilename);
+            if (!list_load_failed) SaveData(listfilename);
             
         }
 

@@ -941,6 +941,8 @@ namespace mn2
 
         public void StartArcReading()
         {
+            // A cleared picker has no date, so nothing is started.
+            if (source_arcreadwindow.dateTimePicker1.Value == null || source_arcreadwindow.dateTimePicker2.Value == null) return;
             StartArcReading(source_arcreadwindow.dateTimePicker1.Value.Value, source_arcreadwindow.dateTimePicker2.Value.Value);
         }
         /// <summary>

@@ -18,6 +18,8 @@ namespace mn2
             Pen Pn = new Pen(Brushes.Gray, 1);
             int LeftInd = 70;
             double top_offset = 10, left_offset = 10, right_offset = ActualWidth - 10, bottom_offset = ActualHeight-10;
+            // область меньше рамки графика (например, нулевой размер при разметке): рисовать нечего
+            if (right_offset - left_offset - LeftInd < 0 || bottom_offset - top_offset < 0) return;
             drawingContext.DrawRectangle(Brushes.Transparent, Pn, new Rect(left_offset + LeftInd - 10, top_offset, right_offset - left_offset - LeftInd, bottom_offset - top_offset));
             // выясняем максимальное и минимальное значения
             double MaxVal = 200; double MinVal = 200;
@@ -54,6 +56,8 @@ namespace mn2
 
             // выясняем максимальные размеры по горизонтали
             double x_curr_val = 0;
+            // шаги пошагового таймлага рисуются по 40 точек сверх времени программы
+            double step_lag_width = 0;
             int prev_flex=200, flex_ind=1;
             for (int i = 0; i < StCnt; i++)
             {
@@ -118,11 +122,13 @@ namespace mn2
                         x_curr_val += y;
                     }
                 }
+                else if (PrgEdit.curr_prg_struct[i].prg_step_type == 4) step_lag_width += 40;
+                // базовая уставка - уставка последнего шага, у которого она есть (не переход и не стоп)
+                flex_ind = PrgEdit.curr_prg_struct[i].prg_step_type;
                 if ((flex_ind == 1) || (flex_ind == 2) || (flex_ind == 3)|| (flex_ind == 6) || (flex_ind==5 ))
                 {
                     prev_flex = PrgEdit.curr_prg_struct[i].prg_sp;
                 }
-                flex_ind = PrgEdit.curr_prg_struct[i].prg_step_type;
 
             }
 
@@ -153,7 +159,7 @@ namespace mn2
             // откуда начинаем рисовать граф
             double x_start_val = 0;
             // коэффициент Поправка для размещения максимума и минимума на графике для оси ординат
-            double x_ratio= (right_offset - (left_offset + LeftInd))/(x_curr_val- x_start_val);
+            double x_ratio= Math.Max(0, right_offset - (left_offset + LeftInd) - step_lag_width)/(x_curr_val- x_start_val);
 
             // определяем с чего начать рисовать линию
             double prev_x_curr_val, prev_y_curr_val;
@@ -362,11 +368,12 @@ namespace mn2
                 {
                     prev_y_curr_val = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
                 }
+                // базовая уставка - уставка последнего шага, у которого она есть (не переход и не стоп)
+                flex_ind = PrgEdit.curr_prg_struct[i].prg_step_type;
                 if ((flex_ind == 1) || (flex_ind == 2) || (flex_ind == 3) || (flex_ind == 6) || (flex_ind == 5))
                 {
                     prev_flex = PrgEdit.curr_prg_struct[i].prg_sp;
                 }
-                flex_ind = PrgEdit.curr_prg_struct[i].prg_step_type;
             }
         }
     }

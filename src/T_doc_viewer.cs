@@ -201,9 +201,10 @@ namespace mn2
         private void perc_text_changed(object sender, TextChangedEventArgs e)
         {
             TextBox tb = sender as TextBox;
-            // An empty box is reset to "0" so double.Parse in button1_Click never gets an empty
-            // string.
-            if (tb.Text.Length == 0)
+            double val;
+            // An empty box, or pasted text that is not a number, is reset to "0" so double.Parse in
+            // button1_Click always gets a number.
+            if (!double.TryParse(tb.Text, out val))
                 tb.Text = "0";
         }
     }
@@ -219,6 +220,8 @@ namespace mn2
         private TreeView tw = new TreeView();
         private bool is_loaded_init = false;
         private Uri documentUri = new Uri("pack://filename.xps");
+        private Package package;//пакет и XPS-документ, показанные сейчас
+        private XpsDocument xpsDocument;
         //конструктор
         public myDocumentViewer(PrintDialog _pd, DataTable _tb)
             : base()
@@ -272,11 +275,14 @@ namespace mn2
             // Page size is taken from the current printer's printable area.
             paginator = new StoreDataSetPaginator(tb, new Typeface("Calibri"), 14, marg_left, marg_right, marg_top, marg_bottom, new Size(pd.PrintableAreaWidth, pd.PrintableAreaHeight));
             MemoryStream ms = new MemoryStream();
-            Package package = Package.Open(ms, FileMode.Create, FileAccess.ReadWrite);
+            // The previous document and package, already removed from the store, are closed.
+            if (xpsDocument != null) xpsDocument.Close();
+            if (package != null) package.Close();
+            package = Package.Open(ms, FileMode.Create, FileAccess.ReadWrite);
             // The XPS document below resolves documentUri through PackageStore. AddPackage fails
             // on a URI that is already registered, so every rebuild removes the old package first.
             PackageStore.AddPackage(documentUri, package);
-            XpsDocument xpsDocument = new XpsDocument(package, CompressionOption.Fast, documentUri.AbsoluteUri);
+            xpsDocument = new XpsDocument(package, CompressionOption.Fast, documentUri.AbsoluteUri);
             XpsDocumentWriter xpsDocumentWriter = XpsDocument.CreateXpsDocumentWriter(xpsDocument);
             xpsDocumentWriter.Write(paginator, pd.PrintTicket);
             Document = xpsDocument.GetFixedDocumentSequence();
@@ -513,12 +519,11 @@ namespace mn2
                     for (int i = 0; i < dt.Columns.Count; i++)
                     {
                             point.Y = top_margin;
-                            // ft_col_name still holds the previous column's header here ("A" for
-                            // the first column), so the test reserves that width plus the 10 gap.
+                            ft_col_name = GetFormattedText(dt.Rows[0][i].ToString(), newboldTypeface);
+                            // The test reserves this column's header width plus the 10 gap.
                             // A column that does not fit is skipped, not wrapped to another page.
                             if (point.X < pageSize.Width - (left_margin + right_margin) - (ft_col_name.Width + 10))
                             {
-                                ft_col_name = GetFormattedText(dt.Rows[0][i].ToString(), newboldTypeface);
                                 dc.DrawText(ft_col_name, point);//рисуем жирным
                                 for (int j = pageStart + 1; j < pageEnd; j++)
                                 {

@@ -210,8 +210,9 @@ namespace mn2
         }
 
         /// <summary>
-        /// An empty box becomes 0 and anything over 100 becomes 100; reassigning Text raises this
-        /// handler again with the corrected value before the margin is stored.
+        /// An empty box becomes 0, and anything over 100 or pasted text that is not a number
+        /// becomes 100; reassigning Text raises this handler again with the corrected value before
+        /// the margin is stored.
         /// </summary>
         private void perc_text_changed(object sender, TextChangedEventArgs e)
         {
@@ -219,7 +220,8 @@ namespace mn2
             if (tb.Text.Length == 0) tb.Text = "0";
             else
             {
-                if (UInt16.Parse(tb.Text) > 100) tb.Text = "100";
+                UInt16 val;
+                if (!UInt16.TryParse(tb.Text, out val) || val > 100) tb.Text = "100";
             }
 
            if (tb.Equals(tb_top)) top_shift = UInt16.Parse(tb.Text);

@@ -276,11 +276,10 @@ namespace mn2
                 {
                     BinaryFormatter formatter1 = new BinaryFormatter();
                     formatter1.Binder = new PrgFileBinder();
-                    Stream stream = dlg1.OpenFile();
                     // The file root must be STEP_DATA[], the same shape SaveProgram_to_disk
                     // writes. The array is replaced, then redraw pushes it into the step controls.
-                    curr_prg_struct = (STEP_DATA[])formatter1.Deserialize(stream);
-                    stream.Close();
+                    using (Stream stream = dlg1.OpenFile())
+                        curr_prg_struct = (STEP_DATA[])formatter1.Deserialize(stream);
                     redraw_all_steps();
                 }
                 catch (Exception exc)

@@ -181,7 +181,8 @@ namespace mn2
                         double printAreaLeftShift = printableAreaWidth / 100 * left_shift;
                         double printAreaRightShift = printableAreaWidth / 100 * right_shift;
                         
-                        Rect chart_size = new Rect(printAreaLeftShift, printAreaTopShift, (double)printableAreaWidth - printAreaLeftShift - printAreaRightShift, (double)printableAreaHeight - printAreaTopShift - printAreaBottomShift);
+                        // Margins that add up to more than the page leave no room, not a negative size.
+                        Rect chart_size = new Rect(printAreaLeftShift, printAreaTopShift, Math.Max(0, (double)printableAreaWidth - printAreaLeftShift - printAreaRightShift), Math.Max(0, (double)printableAreaHeight - printAreaTopShift - printAreaBottomShift));
                         dc.DrawImage(Img1.Source, chart_size);
                     }
 

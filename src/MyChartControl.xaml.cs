@@ -105,21 +105,21 @@ namespace mn2
                     {
                         // Otherwise a tenth of the spread is added on each side. Values 10 to 30
                         // give 8 to 32.
-                        Double tmp = (max_y - min_y) / 10;
-                        max_y += tmp;
-                        min_y -= tmp;
+                        Double y_pad = (max_y - min_y) / 10;
+                        max_y += y_pad;
+                        min_y -= y_pad;
                     }
                     TimeSpan ts = max_x - min_x;
-                    Double tmpdouble = 10.0;
+                    Double pad_seconds = 10.0;
                     // Padding on each side depends on the span of the data: at least a day gives
                     // 12 h, at least an hour gives 30 min, at least a minute gives 30 s, otherwise
                     // 10 s. For readings from 10:00 to 13:20, TotalHours is 3, so the range
                     // becomes 09:30 to 13:50.
-                    if ((Int32)ts.TotalDays > 0) tmpdouble = 43200.0;
-                    else if ((Int32)ts.TotalHours > 0) tmpdouble = 1800;
-                    else if ((Int32)ts.TotalMinutes > 0) tmpdouble = 30.0;
-                    max_x = max_x.AddSeconds(tmpdouble);
-                    min_x = min_x.AddSeconds(-tmpdouble);
+                    if ((Int32)ts.TotalDays > 0) pad_seconds = 43200.0;
+                    else if ((Int32)ts.TotalHours > 0) pad_seconds = 1800;
+                    else if ((Int32)ts.TotalMinutes > 0) pad_seconds = 30.0;
+                    max_x = max_x.AddSeconds(pad_seconds);
+                    min_x = min_x.AddSeconds(-pad_seconds);
 
                     plot_y_axis.Maximum = max_y;
                     plot_y_axis.Minimum = min_y;
@@ -174,17 +174,17 @@ namespace mn2
                 }
                 else
                 {
-                    Double tmp = (max_y - min_y) / 10;
-                    max_y += tmp;
-                    min_y -= tmp;
+                    Double y_pad = (max_y - min_y) / 10;
+                    max_y += y_pad;
+                    min_y -= y_pad;
                 }
                 TimeSpan ts = max_x - min_x;
-                Double tmpdouble = 10.0;
-                if ((Int32)ts.TotalDays > 0) tmpdouble = 43200.0;
-                else if ((Int32)ts.TotalHours > 0) tmpdouble = 1800;
-                else if ((Int32)ts.TotalMinutes > 0) tmpdouble = 30.0;
-                max_x = max_x.AddSeconds(tmpdouble);
-                min_x = min_x.AddSeconds(-tmpdouble);
+                Double pad_seconds = 10.0;
+                if ((Int32)ts.TotalDays > 0) pad_seconds = 43200.0;
+                else if ((Int32)ts.TotalHours > 0) pad_seconds = 1800;
+                else if ((Int32)ts.TotalMinutes > 0) pad_seconds = 30.0;
+                max_x = max_x.AddSeconds(pad_seconds);
+                min_x = min_x.AddSeconds(-pad_seconds);
 
                 plot_y_axis.Maximum = max_y;
                 plot_y_axis.Minimum = min_y;
@@ -452,12 +452,12 @@ namespace mn2
             if (max_t != DateTime.MinValue && min_t != DateTime.MaxValue)
             {
                 TimeSpan ts = max_t - min_t;
-                Double tmpdouble = 10.0;
-                if ((Int32)ts.TotalDays > 0) tmpdouble = 43200.0;
-                else if ((Int32)ts.TotalHours > 0) tmpdouble = 1800;
-                else if ((Int32)ts.TotalMinutes > 0) tmpdouble = 30.0;
-                max_t = max_t.AddSeconds(tmpdouble);
-                min_t = min_t.AddSeconds(-tmpdouble);
+                Double pad_seconds = 10.0;
+                if ((Int32)ts.TotalDays > 0) pad_seconds = 43200.0;
+                else if ((Int32)ts.TotalHours > 0) pad_seconds = 1800;
+                else if ((Int32)ts.TotalMinutes > 0) pad_seconds = 30.0;
+                max_t = max_t.AddSeconds(pad_seconds);
+                min_t = min_t.AddSeconds(-pad_seconds);
                 max_t = max_t.AddDays(-1);
                 min_t = min_t.AddDays(-1);
                 plot_x_axis.Maximum = max_t.ToOADate();
@@ -492,9 +492,9 @@ namespace mn2
                 }
                 else
                 {
-                    Double tmp = (max_y - min_y) / 10;
-                    max_y += tmp;
-                    min_y -= tmp;
+                    Double y_pad = (max_y - min_y) / 10;
+                    max_y += y_pad;
+                    min_y -= y_pad;
                 }
                 plot_y_axis.Maximum = max_y;
                 plot_y_axis.Minimum = min_y;
@@ -610,8 +610,8 @@ namespace mn2
 
         public void check_scale_and_shift(dev_data_struct _dds)
         {
-            Boolean fl_1 = false;
-            Boolean fl_2 = false;
+            Boolean y_changed = false;
+            Boolean x_changed = false;
             if (chart_auto_scale_toggle.IsChecked.Value)
             {
                 // The bounds are compared as float to match the sample array, so axis values lose
@@ -633,18 +633,18 @@ namespace mn2
                         if (_dds.val_Array_float[i] > max)
                         {
                             max = _dds.val_Array_float[i];
-                            fl_1 = true;
+                            y_changed = true;
                         }
                         if (_dds.val_Array_float[i] < min)
                         {
                             min = _dds.val_Array_float[i];
-                            fl_1 = true;
+                            y_changed = true;
                         }
                     }
                 }
-                // The scale is only widened, never narrowed; fl_1 is set only when a sample falls
-                // outside the current range.
-                if (fl_1 == true)
+                // The scale is only widened, never narrowed; y_changed is set only when a sample
+                // falls outside the current range.
+                if (y_changed == true)
                 {
                     if (ScaleBut.IsChecked == false)
                     {
@@ -674,41 +674,41 @@ namespace mn2
                 {
                     DateTime tmpmax_t = _dds.DateTime_val;
                     DateTime tmpmin_t = tmpmax_t - (max_t - min_t);
-                    Double tm_tmp = (max_t - min_t).TotalMilliseconds / 10;
-                    tmpmax_t = tmpmax_t.AddMilliseconds(tm_tmp);
-                    tmpmin_t = tmpmin_t.AddMilliseconds(tm_tmp);
+                    Double shift_ms = (max_t - min_t).TotalMilliseconds / 10;
+                    tmpmax_t = tmpmax_t.AddMilliseconds(shift_ms);
+                    tmpmin_t = tmpmin_t.AddMilliseconds(shift_ms);
                     tmpmax_t = tmpmax_t.AddDays(-1);
                     tmpmin_t = tmpmin_t.AddDays(-1);
                     plot_x_axis.Maximum = tmpmax_t.ToOADate();
                     plot_x_axis.Minimum = tmpmin_t.ToOADate();
-                    fl_2 = true;
+                    x_changed = true;
                 }
                 else if (_dds.DateTime_val < min_t)
                 {
-                    DateTime tmpmax_t = _dds.DateTime_val;
-                    DateTime tmpmin_t = tmpmax_t + (max_t - min_t);
-                    Double tm_tmp = (max_t - min_t).TotalMilliseconds / 10;
-                    tmpmin_t = tmpmin_t.AddMilliseconds(-tm_tmp);
-                    tmpmax_t = tmpmax_t.AddMilliseconds(-tm_tmp);
-                    tmpmin_t = tmpmin_t.AddDays(-1);
+                    DateTime tmpmin_t = _dds.DateTime_val;
+                    DateTime tmpmax_t = tmpmin_t + (max_t - min_t);
+                    Double shift_ms = (max_t - min_t).TotalMilliseconds / 10;
+                    tmpmax_t = tmpmax_t.AddMilliseconds(-shift_ms);
+                    tmpmin_t = tmpmin_t.AddMilliseconds(-shift_ms);
                     tmpmax_t = tmpmax_t.AddDays(-1);
-                    plot_x_axis.Maximum = tmpmin_t.ToOADate();
-                    plot_x_axis.Minimum = tmpmax_t.ToOADate();
-                    fl_2 = true;
+                    tmpmin_t = tmpmin_t.AddDays(-1);
+                    plot_x_axis.Maximum = tmpmax_t.ToOADate();
+                    plot_x_axis.Minimum = tmpmin_t.ToOADate();
+                    x_changed = true;
                 }
             }
-            if (fl_1 || fl_2)
+            if (y_changed || x_changed)
             {
                 // An axis not changed by this update is pinned to its visible range, so
                 // ResetAllAxes does not jump it back to stale bounds.
-                if (fl_1 == false)
+                if (y_changed == false)
                 {
                     plot_y_axis.Maximum = plot_y_axis.InternalAxis.ActualMaximum;
                     plot_y_axis.Minimum = plot_y_axis.InternalAxis.ActualMinimum;
                     plot_log_Y_axis.Maximum = plot_log_Y_axis.InternalAxis.ActualMaximum;
                     plot_log_Y_axis.Minimum = plot_log_Y_axis.InternalAxis.ActualMinimum;
                 }
-                if (fl_2 == false)
+                if (x_changed == false)
                 {
                     plot_x_axis.Maximum = plot_x_axis.InternalAxis.ActualMaximum;
                     plot_x_axis.Minimum = plot_x_axis.InternalAxis.ActualMinimum;

@@ -108,17 +108,17 @@ namespace mn2
         {
             // Channel count comes from the first item, so the grid must hold at least one
             // dev_data_struct.
-            int kol = (dg.Items.GetItemAt(0) as dev_data_struct).size;
+            int chan_count = (dg.Items.GetItemAt(0) as dev_data_struct).size;
             // Table columns per channel. SP and P columns are added only for TERMODAT_INT.
-            int mn=1;
+            int cols_per_chan=1;
             if (source_dp.dev_type == DEV_TYPE.TERMODAT_INT)
             {
-                if (show_SP) mn++;
-                if (show_P) mn++;
+                if (show_SP) cols_per_chan++;
+                if (show_P) cols_per_chan++;
             }
-            // One date column plus kol*mn. For 4 channels with SP and P, mn is 3, giving 13
-            // columns; channel 2 then uses columns 4, 5 and 6.
-            for (int i=0;i<kol*mn+1;i++)//Добавляем столбцы в таблицу
+            // One date column plus chan_count*cols_per_chan. For 4 channels with SP and P,
+            // cols_per_chan is 3, giving 13 columns; channel 2 then uses columns 4, 5 and 6.
+            for (int i=0;i<chan_count*cols_per_chan+1;i++)//Добавляем столбцы в таблицу
                 using (DataColumn newDataGridColumn = new DataColumn())//прибираем за собой
                 {
                     newDataGridColumn.DataType = Type.GetType("System.String");
@@ -126,49 +126,49 @@ namespace mn2
                     newDataGridColumn.Unique = false;
                     tb.Columns.Add(newDataGridColumn);//добиваем список столбцов табдлицы
                 }
-            DataRow new1;//новая строка таблицы ит новые данные
-            new1 = tb.NewRow();
+            DataRow row;//новая строка таблицы ит новые данные
+            row = tb.NewRow();
             // Row 0 is the header row. The paginator draws it in bold at the top of every page and
             // sizes each column to its width, so the padding widens the date column.
-            new1[0] = "            Дата и время";//для читабельности добавляем пробелов
-            for (int i = 0; i < kol; i++)
+            row[0] = "            Дата и время";//для читабельности добавляем пробелов
+            for (int i = 0; i < chan_count; i++)
             {
-                new1[i*mn+1] = "Канал"+(i+1).ToString() + "(Зн-е)";
-                if (mn > 1) 
+                row[i*cols_per_chan+1] = "Канал"+(i+1).ToString() + "(Зн-е)";
+                if (cols_per_chan > 1) 
                 {
                     int j = 2;
                     if (show_SP)
                     {
-                        new1[i * mn + j] = "Канал" + (i + 1).ToString() + "(SP)";
+                        row[i * cols_per_chan + j] = "Канал" + (i + 1).ToString() + "(SP)";
                         j++;
                     }
                     if (show_P)
                     {
-                        new1[i * mn + j] = "Канал" + (i + 1).ToString() + "(P(%))";
+                        row[i * cols_per_chan + j] = "Канал" + (i + 1).ToString() + "(P(%))";
                     }
                 }
             }           
-            tb.Rows.Add(new1);
+            tb.Rows.Add(row);
             foreach (dev_data_struct line in dg.Items)
             {
-                new1 = tb.NewRow();
-                new1[0]=line.DateTime_val_str;//пишем время и дату
-                for (int i = 0; i < kol; i++)//в зависимости от числа каналов увеличвыаем число записей
+                row = tb.NewRow();
+                row[0]=line.DateTime_val_str;//пишем время и дату
+                for (int i = 0; i < chan_count; i++)//в зависимости от числа каналов увеличвыаем число записей
                 {
-                    new1[i * mn + 1] = line.val_Array_str[i];
-                    if (mn > 1)
+                    row[i * cols_per_chan + 1] = line.val_Array_str[i];
+                    if (cols_per_chan > 1)
                     {
                         int j = 2;
                         if (show_SP)
                         {
-                            new1[i * mn + j] = line.val_Array_SP_str[i];
+                            row[i * cols_per_chan + j] = line.val_Array_SP_str[i];
                             j++;
                         }
                         if (show_P)
-                            new1[i * mn + j] = line.val_Array_P_str[i];
+                            row[i * cols_per_chan + j] = line.val_Array_P_str[i];
                     }
                 }
-                tb.Rows.Add(new1);
+                tb.Rows.Add(row);
             }
         }
         private void button1_Click(object sender, RoutedEventArgs e)
@@ -180,11 +180,11 @@ namespace mn2
             else
                 pd.PrintTicket.PageOrientation = PageOrientation.Landscape;//альбомная ориентация
             //применяем новые настройки
-            double lef_m=double.Parse(tb_left.Text);
+            double left_m=double.Parse(tb_left.Text);
             double right_m = double.Parse(tb_right.Text);
             double top = double.Parse(tb_top.Text);
             double bottom = double.Parse(tb_bottom.Text);
-            dv1.set_margins(lef_m,right_m,top,bottom);
+            dv1.set_margins(left_m,right_m,top,bottom);
             // reload builds a new paginator from the stored margins and the updated print ticket.
             dv1.reload();
          }
@@ -302,8 +302,8 @@ namespace mn2
             // Marking the preview event handled stops the button's own mouse-up, so the built-in
             // print command does not run as well.
             e.Handled = true;
-            double old_h_margin = pd.PrintableAreaWidth;
-            double old_v_margin = pd.PrintableAreaHeight;
+            double old_area_width = pd.PrintableAreaWidth;
+            double old_area_height = pd.PrintableAreaHeight;
             pd.MinPage = 1;
             // Limits the dialog's page range to the pages in the current preview.
             pd.MaxPage = (uint)Document.DocumentPaginator.PageCount;
@@ -312,7 +312,7 @@ namespace mn2
             {
                 // A changed printable area means another printer or paper was chosen, so the
                 // document is rebuilt at the new size before printing.
-                if (old_v_margin != pd.PrintableAreaHeight || old_h_margin != pd.PrintableAreaWidth)//проверка необходимости перезагрузки документа
+                if (old_area_height != pd.PrintableAreaHeight || old_area_width != pd.PrintableAreaWidth)//проверка необходимости перезагрузки документа
                 {
                     PackageStore.RemovePackage(documentUri);//переинициализируем документ
                     init_docs();
@@ -331,8 +331,7 @@ namespace mn2
         {
             if (element.GetType().Name == "ToolBarPanel")
             {
-                DependencyObject obj = VisualTreeHelper.GetChild(element, 0);
-                (obj as Button).PreviewMouseUp += new MouseButtonEventHandler(myDocumentViewer_PreviewMouseUp);
+                (VisualTreeHelper.GetChild(element, 0) as Button).PreviewMouseUp += new MouseButtonEventHandler(myDocumentViewer_PreviewMouseUp);
                 return false;
             }
             else
@@ -412,7 +411,7 @@ namespace mn2
             return base.GetPage(pageNumber + start_page - 1);
         }
     }
-    public class StoreDataSetPaginator : DocumentPaginator//класс расширяющий класс пагинатор (amazing to tell)
+    public class StoreDataSetPaginator : DocumentPaginator//класс расширяющий класс пагинатор
     {
         public DataTable dt;//таблица для печати
         public Typeface typeface;//шрифт для печати
@@ -469,13 +468,12 @@ namespace mn2
         //метод для получения элемента FormattedText
         private FormattedText GetFormattedText(string text, Typeface typeface)
         {
-            FormattedText formattedText = new FormattedText(text,
+            return new FormattedText(text,
                                                 System.Globalization.CultureInfo.CurrentCulture,
                                                 System.Windows.FlowDirection.LeftToRight,
                                                 typeface,
                                                 fontSize,
                                                 Brushes.Black);
-            return formattedText;
         }
         //вспомогательно свойство
         public override bool IsPageCountValid
@@ -509,7 +507,8 @@ namespace mn2
             double left_x = left_margin;
             int pageStart = pageNumber * rowsPerPage;
             int pageEnd = pageStart + rowsPerPage;
-            // pageEnd is exclusive; data rows are read from pageStart+1 up to pageEnd-1.
+            // pageEnd is exclusive; j runs from pageStart+1 to pageEnd-1, and the row read is
+            // j - pageNumber.
             DrawingVisual drawingVisual = new DrawingVisual();   // создаем новый документ
             Point point = new Point(left_margin, top_margin); // создаем точку вывода
             using (DrawingContext dc = drawingVisual.RenderOpen()) // создаем контекст

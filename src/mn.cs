@@ -19,17 +19,17 @@ namespace mn2
     /// </summary>
     public partial class PrintChart : Window
     {
-        OxyPlot.Wpf.Plot plot2;
+        OxyPlot.Wpf.Plot source_plot;
         System.Windows.Controls.PrintDialog pd = new System.Windows.Controls.PrintDialog();
 
         int left_shift = 5;
         int right_shift = 5;
         int top_shift = 5;
         int bottom_shift = 5;
-        public PrintChart(OxyPlot.Wpf.Plot Plot1)
+        public PrintChart(OxyPlot.Wpf.Plot plot)
         {
             InitializeComponent();
-            plot2 = Plot1;
+            source_plot = plot;
             book_but.IsChecked = true;
             border1.SizeChanged += border1_SizeChanged;
         }
@@ -66,14 +66,14 @@ namespace mn2
         {
             // PrintableAreaWidth/Height follow the orientation set in the print ticket, so this
             // runs after PageOrientation is assigned.
-            plot2.Width = pd.PrintableAreaWidth;
-            plot2.Height = pd.PrintableAreaHeight;
-            plot2.UpdateLayout();
-            Img1.Source = (ImageSource)plot2.ToBitmap();
+            source_plot.Width = pd.PrintableAreaWidth;
+            source_plot.Height = pd.PrintableAreaHeight;
+            source_plot.UpdateLayout();
+            Img1.Source = source_plot.ToBitmap();
 
-            plot2.Width = double.NaN;
-            plot2.Height = double.NaN;
-            plot2.UpdateLayout();
+            source_plot.Width = double.NaN;
+            source_plot.Height = double.NaN;
+            source_plot.UpdateLayout();
         }
         private void Settings_button_Click(object sender, RoutedEventArgs e)
         {
@@ -92,7 +92,7 @@ namespace mn2
             // 30 px of the grey area is kept clear around the page; an area smaller than that
             // gives negative sizes.
             double widthMax = border1.ActualWidth - 30;
-            double heightMax = border1.ActualHeight - 30; ;
+            double heightMax = border1.ActualHeight - 30;
 
             
             if ( book_but.IsChecked==true)
@@ -182,7 +182,7 @@ namespace mn2
                         double printAreaRightShift = printableAreaWidth / 100 * right_shift;
                         
                         // Margins that add up to more than the page leave no room, not a negative size.
-                        Rect chart_size = new Rect(printAreaLeftShift, printAreaTopShift, Math.Max(0, (double)printableAreaWidth - printAreaLeftShift - printAreaRightShift), Math.Max(0, (double)printableAreaHeight - printAreaTopShift - printAreaBottomShift));
+                        Rect chart_size = new Rect(printAreaLeftShift, printAreaTopShift, Math.Max(0, printableAreaWidth - printAreaLeftShift - printAreaRightShift), Math.Max(0, printableAreaHeight - printAreaTopShift - printAreaBottomShift));
                         dc.DrawImage(Img1.Source, chart_size);
                     }
 
@@ -321,8 +321,7 @@ namespace mn2
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            double v = -(double)value;
-            return v;
+            return -(double)value;
         }
         
         #endregion

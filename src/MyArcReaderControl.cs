@@ -24,10 +24,10 @@ namespace mn2
             }
             else
             {
-                dg_print_preview xx = new dg_print_preview(this.arc_data_grid, source_dp, true, true);
+                dg_print_preview preview = new dg_print_preview(this.arc_data_grid, source_dp, true, true);
 
-                xx.ShowDialog();
-                xx.Close();
+                preview.ShowDialog();
+                preview.Close();
             }
         }
 

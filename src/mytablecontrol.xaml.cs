@@ -42,11 +42,11 @@ namespace mn2
             else
             {
                 // запускаем окно просмотра информации для печати
-                dg_print_preview dg_print_x =
+                dg_print_preview preview =
                     new dg_print_preview(data_grid1, source_dp, button_SP.IsChecked.Value, 
                         button_P.IsChecked.Value);
-                dg_print_x.ShowDialog();
-                dg_print_x.Close();
+                preview.ShowDialog();
+                preview.Close();
             }
         }
 
@@ -62,37 +62,37 @@ namespace mn2
 
         private void button_SP_Checked(object sender, RoutedEventArgs e)
         {
-            foreach (DataGridTextColumn each1 in data_grid1.Columns)
+            foreach (DataGridTextColumn column in data_grid1.Columns)
             {
-                if (each1.Header.ToString().Contains("SP"))
-                    each1.Visibility = Visibility.Visible;
+                if (column.Header.ToString().Contains("SP"))
+                    column.Visibility = Visibility.Visible;
             }
         }
 
         private void button_SP_Unchecked(object sender, RoutedEventArgs e)
         {
-            foreach (DataGridTextColumn each1 in data_grid1.Columns)
+            foreach (DataGridTextColumn column in data_grid1.Columns)
             {
-                if (each1.Header.ToString().Contains("SP"))
-                    each1.Visibility = Visibility.Collapsed;
+                if (column.Header.ToString().Contains("SP"))
+                    column.Visibility = Visibility.Collapsed;
             }
         }
 
         private void button_P_Checked(object sender, RoutedEventArgs e)
         {
-            foreach (DataGridTextColumn each1 in data_grid1.Columns)
+            foreach (DataGridTextColumn column in data_grid1.Columns)
             {
-                if (each1.Header.ToString().Contains("(P)"))
-                    each1.Visibility = Visibility.Visible;
+                if (column.Header.ToString().Contains("(P)"))
+                    column.Visibility = Visibility.Visible;
             }
         }
 
         private void button_P_Unchecked(object sender, RoutedEventArgs e)
         {
-            foreach (DataGridTextColumn each1 in data_grid1.Columns)
+            foreach (DataGridTextColumn column in data_grid1.Columns)
             {
-                if (each1.Header.ToString().Contains("(P)"))
-                    each1.Visibility = Visibility.Collapsed;
+                if (column.Header.ToString().Contains("(P)"))
+                    column.Visibility = Visibility.Collapsed;
             }
         }
     }

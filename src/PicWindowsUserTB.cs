@@ -4,7 +4,7 @@ using System.Windows.Input;
 
 namespace mn2 {
     /// <summary>
-    /// Interaction logic for PicWondowsUser1.xaml
+    /// Interaction logic for PicWindowsUserTB.xaml
     /// </summary>
     public partial class PicWindowsUserTB : UserControl {
         private Pic_window par;
@@ -20,7 +20,7 @@ namespace mn2 {
         /// Counter shown in tb while is_sizing is set. It rises by one for each mouse move or
         /// checkResize call.
         /// </summary>
-        private int qwe = 0;
+        private int sizing_moves = 0;
 
         public PicWindowsUserTB(Pic_window _par) {
             InitializeComponent();
@@ -69,15 +69,15 @@ namespace mn2 {
 
         private void UserControl_MouseMove(object sender, MouseEventArgs e) {
             if (is_sizing) {
-                qwe++;
-                tb.Text = qwe.ToString();
+                sizing_moves++;
+                tb.Text = sizing_moves.ToString();
             }
         }
 
         public void checkResize() {
             if (is_sizing) {
-                qwe++;
-                tb.Text = qwe.ToString();
+                sizing_moves++;
+                tb.Text = sizing_moves.ToString();
             }
         }
     }

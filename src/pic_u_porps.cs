@@ -48,8 +48,8 @@ namespace mn2 {
             chan_select_combo1.Items.Clear();
             // Channel captions are 1-based, and each caption's list index equals the channel
             // number stored in curr_chan1.
-            for (int qq = 0; qq < curr_dp.channels; qq++) {
-                chan_select_combo1.Items.Add("Канал " + (qq + 1).ToString());
+            for (int ch = 0; ch < curr_dp.channels; ch++) {
+                chan_select_combo1.Items.Add("Канал " + (ch + 1).ToString());
             }
             data_type_combo1.Items.Clear();
             // Only EVLETRA_INT devices offer three value kinds. Any other device lists a single

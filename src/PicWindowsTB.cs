@@ -161,7 +161,7 @@ namespace mn2 {
         /// Colour changes are pushed to the window by the dialog's picker handlers as they happen.
         /// </summary>
         private bool showProps() {
-            pic_u_porps mw = new pic_u_porps(this);
+            pic_u_props mw = new pic_u_props(this);
             // The scale range has no meaning for a plain text block, so its fields and captions
             // are hidden.
             if (block_type == 0) {

@@ -9,11 +9,11 @@ using System.Text.RegularExpressions;
 
 namespace mn2 {
     /// <summary>
-    /// Interaction logic for pic_u_porps.xaml
+    /// Interaction logic for pic_u_props.xaml
     /// </summary>
     [Serializable]
 
-    public partial class pic_u_porps : Window {
+    public partial class pic_u_props : Window {
 
         private bool _is_init = false;
 
@@ -26,7 +26,7 @@ namespace mn2 {
         /// are ignored. The Min/Max values assigned in fill_chans_init do pass through the range
         /// check.
         /// </summary>
-        public pic_u_porps(PicWindowsTB _par) {
+        public pic_u_props(PicWindowsTB _par) {
             InitializeComponent();
             par = _par;
             _is_init = true;

@@ -114,11 +114,10 @@ namespace mn2 {
             InitializeComponent();
             block_type = _type;
             type_hides();
-            block_type = _type;
             // The thermometer and dial get a fully transparent background (alpha 0), so only the
             // gauge shows on the screen.
             if (_type == 1 || _type == 2) {
-                backColor = System.Windows.Media.Color.FromArgb(0,255,255,255); ;
+                backColor = System.Windows.Media.Color.FromArgb(0,255,255,255);
             } else backColor = (System.Windows.Media.Color)Background.GetValue(SolidColorBrush.ColorProperty);
             
             // The dialog's colour pickers start from this colour, which is the XAML foreground of
@@ -161,21 +160,21 @@ namespace mn2 {
         /// Colour changes are pushed to the window by the dialog's picker handlers as they happen.
         /// </summary>
         private bool showProps() {
-            pic_u_props mw = new pic_u_props(this);
+            pic_u_props dialog = new pic_u_props(this);
             // The scale range has no meaning for a plain text block, so its fields and captions
             // are hidden.
             if (block_type == 0) {
-                mw.MinTB.Visibility = System.Windows.Visibility.Hidden;
-                mw.MaxTB.Visibility = System.Windows.Visibility.Hidden;
-                mw.MinTBq.Visibility = System.Windows.Visibility.Hidden;
-                mw.MaxTBq.Visibility = System.Windows.Visibility.Hidden;
+                dialog.MinTB.Visibility = System.Windows.Visibility.Hidden;
+                dialog.MaxTB.Visibility = System.Windows.Visibility.Hidden;
+                dialog.MinTBq.Visibility = System.Windows.Visibility.Hidden;
+                dialog.MaxTBq.Visibility = System.Windows.Visibility.Hidden;
             } else {
-                mw.MinTB.Visibility = System.Windows.Visibility.Visible;
-                mw.MaxTB.Visibility = System.Windows.Visibility.Visible;
-                mw.MinTBq.Visibility = System.Windows.Visibility.Visible;
-                mw.MaxTBq.Visibility = System.Windows.Visibility.Visible;
+                dialog.MinTB.Visibility = System.Windows.Visibility.Visible;
+                dialog.MaxTB.Visibility = System.Windows.Visibility.Visible;
+                dialog.MinTBq.Visibility = System.Windows.Visibility.Visible;
+                dialog.MaxTBq.Visibility = System.Windows.Visibility.Visible;
             }
-            if (mw.ShowDialog() == true) {                
+            if (dialog.ShowDialog() == true) {                
                 set_all();
                 return true;
             } else return false;

@@ -17,7 +17,7 @@ namespace mn2
             // Next(0, 255) excludes its upper bound, so each channel is between 0 and 254. Alpha
             // is always fully opaque.
             return Color.FromArgb(
-                (byte)255,
+                255,
                 (byte)rand1.Next(0, 255),
                 (byte)rand2.Next(0, 255),
                 (byte)rand3.Next(0, 255));

@@ -33,7 +33,6 @@ namespace mn2
 
             read_idx = 0;
             data_grid1.ItemsSource = data_list;
-            data_grid1.ItemsSource = data_list;
 
             DataGridTextColumn column2 = new DataGridTextColumn();
             column2.Header = "Дата и время";

@@ -28,8 +28,8 @@ namespace mn2
         public static LayoutAnchorablePane lapg_charts = new LayoutAnchorablePane();
         public static bool survey_is_on = false;
         public static ListBox lbt = new ListBox();
-        private static DelegFunc w1;
-        private static IP_DelegFunc w2;
+        private static DelegFunc search_com_handler;
+        private static IP_DelegFunc search_ip_handler;
         private delegate void UpdateUIDelegate (byte com_p);
         private delegate void IP_UpdateUIDelegate (uint ip_adr,ushort port);
         public static MenuItem windows_menu_ptr;
@@ -174,36 +174,36 @@ namespace mn2
 
         public void ComPortEventUIThread(byte com_p)
         {
-            ushort ErrCode1, COM_Code;
-            byte Dev_adr;
-            md_serial.GetDataInfo_COM(out ErrCode1, out Dev_adr, com_p, out COM_Code);  // В СОМ_Code ответ
+            ushort ErrCode1, req_id;
+            byte len;
+            md_serial.GetDataInfo_COM(out ErrCode1, out len, com_p, out req_id);  // В req_id ответ
 
             // Response codes carry a prefix over the device address: 101..355 is a parameter poll
-            // and the address is COM_Code - 100, so code 105 goes to the device at address 5 on
+            // and the address is req_id - 100, so code 105 goes to the device at address 5 on
             // this port.
-            if (COM_Code > 100 && COM_Code <= 100 + 255)  //виртуальные коды с приставкой (опрос параметров)
+            if (req_id > (int)REQ_ID.DEV_ASK_START && req_id <= (int)REQ_ID.DEV_ASK_END)  //виртуальные коды с приставкой (опрос параметров)
             {
                 foreach (DevProps DP in MainDevList)
                 {
-                    if (DP.Adress == COM_Code - 100 && DP.com_num == com_p && DP.type == 0)
+                    if (DP.Adress == req_id - (int)REQ_ID.DEV_ASK_START && DP.com_num == com_p && DP.type == 0)
                     {
                         // Every device that matches both address and port gets the data, so two
                         // list entries with the same address on one port both handle the same
                         // reply.
-                        DP.DataR(ErrCode1, Dev_adr);
+                        DP.DataR(ErrCode1, len);
                        
                     }
 
                 }
             }
             else
-            if (COM_Code > 100 + 256 && COM_Code <= 100 + 256 + 255)  //виртуальные коды с приставкой (опрос архивов)
+            if (req_id > (int)REQ_ID.DEV_ARC_START && req_id <= (int)REQ_ID.DEV_ARC_END)  //виртуальные коды с приставкой (опрос архивов)
             {
                 foreach (DevProps DP in MainDevList)
                 {
-                    if (DP.Adress == COM_Code-256 - 100 && DP.com_num == com_p && DP.type == 0)
+                    if (DP.Adress == req_id - (int)REQ_ID.DEV_ARC_START && DP.com_num == com_p && DP.type == 0)
                     {
-                        DP.ArcReaderHandler (ErrCode1, Dev_adr);
+                        DP.ArcReaderHandler (ErrCode1, len);
                         
 
                     }
@@ -212,34 +212,34 @@ namespace mn2
                 
             }
             else
-            if (COM_Code == 100 + 256 + 256)  // чтение программы
+            if (req_id == (int)REQ_ID.DEV_PRG_START_READ)  // чтение программы
             {
-                if (PrgEdit_wnd != null) PrgEdit_wnd.PrgReaderHandler (ErrCode1, Dev_adr);
+                if (PrgEdit_wnd != null) PrgEdit_wnd.PrgReaderHandler (ErrCode1, len);
                
             }
             else
-                if (COM_Code == 100 + 256 + 256 + 1)  // запись программы
+                if (req_id == (int)REQ_ID.DEV_PRG_START_WRITE)  // запись программы
                 {
-                    if (PrgEdit_wnd != null) PrgEdit_wnd.PrgWritingHandler(ErrCode1, Dev_adr);
+                    if (PrgEdit_wnd != null) PrgEdit_wnd.PrgWritingHandler(ErrCode1, len);
 
                 }
                 else
-            switch (COM_Code)
+            switch (req_id)
             {
-                case 3:
+                case (ushort)REQ_ID.TEST:
                     MessageBox.Show("Test"); // Testing
 
                     if (ErrCode1 == 0)
                     {
-                        // In this reply Dev_adr is used as the number of values to read, not as an
+                        // In this reply len is used as the number of values to read, not as an
                         // address; zero gives an empty array and an empty message.
-                        short[] test_arr_d = new short[Dev_adr];
-                        byte wait_time;
-                        byte BC;
-                        ushort UC;
-                        md_serial.GetDataD_COM(out wait_time, out BC, out UC, Dev_adr, test_arr_d, 5);
+                        short[] test_arr_d = new short[len];
+                        byte dev_adr;
+                        byte mb_function;
+                        ushort reg_adr;
+                        md_serial.GetDataD_COM(out dev_adr, out mb_function, out reg_adr, len, test_arr_d, 5);
                         string str = "";
-                        for (int i = 0; i < Dev_adr; i++)
+                        for (int i = 0; i < len; i++)
                         {
                             str += "arr[" + i.ToString() + "]=" + test_arr_d[i].ToString() + "\n";
                         }
@@ -250,44 +250,44 @@ namespace mn2
                         MessageBox.Show("Test ошибка " + ErrCode1.ToString());
                     break;
 
-                case 1:       //виртуальный код для первого опроса порта в окне поиска
-                    // w1 is set only when the search window is opened, so code 1 must not arrive
-                    // before that window has been shown at least once.
-                    w1(ErrCode1, Dev_adr, com_p);
+                case (ushort)REQ_ID.SEARCH_DEVS:       //виртуальный код для первого опроса порта в окне поиска
+                    // search_com_handler is set only when the search window is opened, so code 1
+                    // must not arrive before that window has been shown at least once.
+                    search_com_handler(ErrCode1, len, com_p);
                     break;
-                case 2:       //виртуальный код для второго опроса порта в окне поиска
+                case (ushort)REQ_ID.ASK_SOME:       //виртуальный код для второго опроса порта в окне поиска
                     break;
             }
 
         }
         public void IP_EventUIThread(uint ip_adr,ushort port_num)
         {
-            ushort ErrCode1, COM_Code;
-            byte Dev_adr;
-            md_serial.GetDataInfo_IP(out ErrCode1, out Dev_adr,ip_adr, port_num, out COM_Code);  // В COM_Code ответ
+            ushort ErrCode1, req_id;
+            byte len;
+            md_serial.GetDataInfo_IP(out ErrCode1, out len,ip_adr, port_num, out req_id);  // В req_id ответ
 
-            if (COM_Code > 100 && COM_Code <= 100 + 255)  //виртуальные коды с приставкой (опрос параметров)
+            if (req_id > (int)REQ_ID.DEV_ASK_START && req_id <= (int)REQ_ID.DEV_ASK_END)  //виртуальные коды с приставкой (опрос параметров)
             {
                 foreach (DevProps DP in MainDevList)
                 {
                     // Over TCP/IP a device matches on address, IP address, port and type 1;
                     // entries of any other type never receive these replies.
-                    if (DP.Adress == COM_Code - 100 && DP.IP_address == ip_adr && DP.IP_port==port_num && DP.type==1)
+                    if (DP.Adress == req_id - (int)REQ_ID.DEV_ASK_START && DP.IP_address == ip_adr && DP.IP_port==port_num && DP.type==1)
                     {
-                        DP.DataR(ErrCode1, Dev_adr);
+                        DP.DataR(ErrCode1, len);
                            
                     }
 
                 }
             }
             else
-            if (COM_Code > 100 + 256 && COM_Code <= 100 + 256 + 255)  //виртуальные коды с приставкой (опрос архивов)
+            if (req_id > (int)REQ_ID.DEV_ARC_START && req_id <= (int)REQ_ID.DEV_ARC_END)  //виртуальные коды с приставкой (опрос архивов)
             {
                 foreach (DevProps DP in MainDevList)
                 {
-                    if (DP.Adress == COM_Code - 256 - 100 && DP.IP_address == ip_adr && DP.IP_port==port_num && DP.type==1)
+                    if (DP.Adress == req_id - (int)REQ_ID.DEV_ARC_START && DP.IP_address == ip_adr && DP.IP_port==port_num && DP.type==1)
                     {
-                        DP.ArcReaderHandler (ErrCode1, Dev_adr);
+                        DP.ArcReaderHandler (ErrCode1, len);
                         
 
                     }
@@ -296,32 +296,32 @@ namespace mn2
                 
             }
             else
-            if (COM_Code == 100 + 256 + 256)  // чтение программы
+            if (req_id == (int)REQ_ID.DEV_PRG_START_READ)  // чтение программы
             {
-                if (PrgEdit_wnd != null) PrgEdit_wnd.PrgReaderHandler (ErrCode1, Dev_adr);
+                if (PrgEdit_wnd != null) PrgEdit_wnd.PrgReaderHandler (ErrCode1, len);
                
             }
             else
-                if (COM_Code == 100 + 256 + 256 + 1)  // запись программы
+                if (req_id == (int)REQ_ID.DEV_PRG_START_WRITE)  // запись программы
                 {
-                    if (PrgEdit_wnd != null) PrgEdit_wnd.PrgWritingHandler(ErrCode1, Dev_adr);
+                    if (PrgEdit_wnd != null) PrgEdit_wnd.PrgWritingHandler(ErrCode1, len);
 
                 }
                 else
-            switch (COM_Code)
+            switch (req_id)
             {
-                case 3:
+                case (ushort)REQ_ID.TEST:
                     MessageBox.Show("Test IP"); // Testing
 
                     if (ErrCode1 == 0)
                     {
-                        short[] test_arr_d = new short[Dev_adr];
-                        byte wait_time;
-                        byte BC;
-                        ushort UC;
-                        md_serial.GetDataD_IP(out wait_time, out BC, out UC, Dev_adr, test_arr_d, ip_adr, port_num);
+                        short[] test_arr_d = new short[len];
+                        byte dev_adr;
+                        byte mb_function;
+                        ushort reg_adr;
+                        md_serial.GetDataD_IP(out dev_adr, out mb_function, out reg_adr, len, test_arr_d, ip_adr, port_num);
                         string str = "";
-                        for (int i = 0; i < Dev_adr; i++)
+                        for (int i = 0; i < len; i++)
                         {
                             str += "arr[" + i.ToString() + "]=" + test_arr_d[i].ToString() + "\n";
                         }
@@ -332,11 +332,12 @@ namespace mn2
                         MessageBox.Show("Test IP ошибка");
                     break;
 
-                case 1:       //виртуальный код для первого опроса порта в окне поиска
-                    // w2 is set in the same place as w1, and the same order holds.
-                    w2(ErrCode1, Dev_adr, ip_adr, port_num);
+                case (ushort)REQ_ID.SEARCH_DEVS:       //виртуальный код для первого опроса порта в окне поиска
+                    // search_ip_handler is set in the same place as search_com_handler, and the
+                    // same order holds.
+                    search_ip_handler(ErrCode1, len, ip_adr, port_num);
                     break;
-                case 2:       //виртуальный код для второго опроса порта в окне поиска
+                case (ushort)REQ_ID.ASK_SOME:       //виртуальный код для второго опроса порта в окне поиска
                     break;
             }
 
@@ -345,8 +346,8 @@ namespace mn2
         private void Dev_search_menu_click(object sender, RoutedEventArgs e)
         {
             WindowSearchDevices wnd = new WindowSearchDevices();
-            w1 = wnd.DataReceaved;    // инстанция делегата
-            w2 = wnd.IP_DataReceaved;    // инстанция делегата
+            search_com_handler = wnd.DataReceaved;    // инстанция делегата
+            search_ip_handler = wnd.IP_DataReceaved;    // инстанция делегата
             wnd.ShowDialog();
             dataGrid1.Items.Refresh();
             // When the first device is added, the side pane group is widened to half of the dock
@@ -481,31 +482,31 @@ namespace mn2
                     OpenFileDialog OF = new OpenFileDialog();
                     OF.CheckFileExists = true;
 
-                    OF.FileName = mn2.Properties.Settings.Default.db_path_str + scada_filename; ;
+                    OF.FileName = mn2.Properties.Settings.Default.db_path_str + scada_filename;
                     List<SimpleObj4Scada> List4Deserialize3;
 
                     BinaryFormatter formatter3 = new BinaryFormatter();
                     using (Stream strm3 = OF.OpenFile())
                         List4Deserialize3 = (List<SimpleObj4Scada>)formatter3.Deserialize(strm3);
 
-                    foreach (SimpleObj4Scada list3 in List4Deserialize3)
+                    foreach (SimpleObj4Scada so in List4Deserialize3)
                     {
                         // An index that is out of range, such as one beyond a device list that
                         // did not load, throws here. The catch below then stops the rest of the
                         // widgets from loading and keeps the file from being overwritten.
-                        PicWindowsTB picWin = new PicWindowsTB(MainDevList.ElementAt(list3.main_idx1), list3.curr_type, list3.curr_chan, list3.name, list3.block_type, list3.MinT, list3.MaxT);
-                        picWin.backColor = Color.FromArgb(list3.backColor_a, list3.backColor_r, list3.backColor_g, list3.backColor_b);
-                        picWin.textColor = Color.FromArgb(list3.textColor_a, list3.textColor_r, list3.textColor_g, list3.textColor_b);
-                        picWin.Left = list3.xpos;
-                        picWin.Top = list3.ypos;
+                        PicWindowsTB picWin = new PicWindowsTB(MainDevList.ElementAt(so.main_idx1), so.curr_type, so.curr_chan, so.name, so.block_type, so.MinT, so.MaxT);
+                        picWin.backColor = Color.FromArgb(so.backColor_a, so.backColor_r, so.backColor_g, so.backColor_b);
+                        picWin.textColor = Color.FromArgb(so.textColor_a, so.textColor_r, so.textColor_g, so.textColor_b);
+                        picWin.Left = so.xpos;
+                        picWin.Top = so.ypos;
 
                         // set_all runs before the size is applied; the saved width and height are
                         // set after it so they are the ones that remain.
                         picWin.set_all();
                         
                      
-                        picWin.Width = list3.w1;
-                        picWin.Height = list3.h1;
+                        picWin.Width = so.w1;
+                        picWin.Height = so.h1;
 
 
                         myScadaWindow.all_pic_window_list.Add(picWin);
@@ -595,11 +596,11 @@ namespace mn2
         }
         private void DG_dev_delete(object sender, RoutedEventArgs e)
         {
-            List<DevProps> list1= new List<DevProps>();
+            List<DevProps> selected_devs= new List<DevProps>();
             // The selected devices are copied first because removing items from MainDevList while
             // iterating over it would throw.
-            foreach (DevProps DP in MainDevList) if ( dataGrid1.SelectedItems.Contains(DP)) list1.Add(DP);
-            foreach (DevProps DP in list1)
+            foreach (DevProps DP in MainDevList) if ( dataGrid1.SelectedItems.Contains(DP)) selected_devs.Add(DP);
+            foreach (DevProps DP in selected_devs)
             {
                 DevEraseMessageBox msg1 = new DevEraseMessageBox("Вы уверены что хотите удалить прибор \n" + DP.ModelName + "(" + DP.FullAdress + " MB" + DP.adress.ToString() + ") из списка?", "Удалить файл базы данных.");
                 msg1.ShowDialog();
@@ -757,8 +758,6 @@ namespace mn2
         private void one_arc_dev_open(object sender, RoutedEventArgs e)
         {
             
-            List<DevProps> list1 = new List<DevProps>();
-
             // Marks which devices the archive window should read: the selected ones are set, and
             // every other device is cleared.
             foreach (DevProps DP in MainDevList)
@@ -887,13 +886,13 @@ namespace mn2
             // The flag is set before polling starts so that closing will ask for confirmation. The
             // toolbar icon and the context menu are kept in step.
             survey_is_on = true;
-            BitmapImage b1 = new BitmapImage();
-            b1.BeginInit();
-            b1.UriSource = new Uri(@"/mn2;component/Resources/survey_stop.png", UriKind.Relative);
-            b1.EndInit();
-            image_survey.Source = b1;
+            BitmapImage icon = new BitmapImage();
+            icon.BeginInit();
+            icon.UriSource = new Uri(@"/mn2;component/Resources/survey_stop.png", UriKind.Relative);
+            icon.EndInit();
+            image_survey.Source = icon;
             image_survey.ToolTip = "Остановить опрос приборов";
-            menu_image_survey.Source = b1;
+            menu_image_survey.Source = icon;
             menu_item_survey.Header = "Остановить опрос приборов";
             
             
@@ -908,13 +907,13 @@ namespace mn2
         private void survey_off(object sender, RoutedEventArgs e)
         {
             survey_is_on = false;
-            BitmapImage b1 = new BitmapImage();
-            b1.BeginInit();
-            b1.UriSource = new Uri(@"/mn2;component/Resources/survey_start.png", UriKind.Relative);
-            b1.EndInit();
-            image_survey.Source = b1;
+            BitmapImage icon = new BitmapImage();
+            icon.BeginInit();
+            icon.UriSource = new Uri(@"/mn2;component/Resources/survey_start.png", UriKind.Relative);
+            icon.EndInit();
+            image_survey.Source = icon;
             image_survey.ToolTip = "Включить опрос приборов";
-            menu_image_survey.Source = b1;
+            menu_image_survey.Source = icon;
             menu_item_survey.Header = "Включить опрос приборов";
             foreach (DevProps DP in MainDevList)
             {
@@ -942,15 +941,15 @@ namespace mn2
 
         private void main_list_sel_change(object sender, SelectionChangedEventArgs e)
         {
-            foreach (DevProps obj in e.AddedItems)
+            foreach (DevProps DP in e.AddedItems)
             {
-                if (obj.table_layout != null)
+                if (DP.table_layout != null)
                 {
-                    if (!obj.table_layout.IsActive) obj.table_layout.IsSelected = true;
+                    if (!DP.table_layout.IsActive) DP.table_layout.IsSelected = true;
                 }
-                if (obj.chart_layout != null)
+                if (DP.chart_layout != null)
                 {
-                    if (!obj.chart_layout.IsActive) obj.chart_layout.IsSelected = true;
+                    if (!DP.chart_layout.IsActive) DP.chart_layout.IsSelected = true;
                 }
 
 

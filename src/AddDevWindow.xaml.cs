@@ -249,7 +249,7 @@ namespace mn2
       }
 
       // Both branches end here, so the whole list is written after either an add or an edit.
-      MainWindow.SaveData("listdata.data");
+      MainWindow.SaveData(MainWindow.listfilename);
       this.Close();
     }
   

@@ -75,7 +75,7 @@ namespace mn2
 
                     // The device list is saved after the file names are rebuilt, so the stored
                     // list points at the new folder.
-                    MainWindow.SaveData("listdata.data");
+                    MainWindow.SaveData(MainWindow.listfilename);
                 }
             }
 

@@ -14,8 +14,8 @@ namespace mn2
   public partial class WindowSearchDevices : Window
   {
     /// <summary>
-    /// These lists are static, so they outlive the window. The constructor clears only the found
-    /// devices; the IP list and its check marks stay between openings.
+    /// These lists are static, so they outlive the window. The constructor clears the found devices
+    /// and rebuilds the COM port list; the IP list and its check marks stay between openings.
     /// </summary>
     public static ObservableCollection<SearchDevProps> SearchDevPropList = new ObservableCollection<SearchDevProps>();
     public static ObservableCollection<ComProps> SearchComPortList = new ObservableCollection<ComProps>();
@@ -91,7 +91,7 @@ namespace mn2
                                       x.dev_search_prot,
                                       x.ComNum,
                                       Const.com_speed_mas[x.Speed_idx],
-                                      1);
+                                      (ushort)REQ_ID.SEARCH_DEVS);
           }
         }
         foreach (IP_Props x in Search_IP_List)
@@ -99,7 +99,7 @@ namespace mn2
           if (x.IsChecked)
           {
             x.StartSearch_init();
-            md_serial.Send2_IP_D(x.dev_search_adr, 3, 304, 1,0, x.i32adr, x.port, 1);
+            md_serial.Send2_IP_D(x.dev_search_adr, 3, 304, 1,0, x.i32adr, x.port, (ushort)REQ_ID.SEARCH_DEVS);
           }
         }
 
@@ -118,45 +118,44 @@ namespace mn2
     /// </summary>
     private void ShowSearchAdr()
     {
-      byte tmp = 255;
-      int r = 0;
-      int com_scurs = 0;
-      int ip_scurs = 0;
+      byte min_adr = 255;
+      int com_ended = 0;
+      int com_checked = 0;
       int ip_checked = 0;
-      int i;
+      int ip_ended;
 
       foreach (ComProps x in SearchComPortList)
       {
         if (x.IsChecked && x.dev_search_is_ended)
-          r++;
+          com_ended++;
         if (x.IsChecked)
         {
-          if (x.dev_search_adr < tmp)
-            tmp = x.dev_search_adr;
-          com_scurs++;
+          if (x.dev_search_adr < min_adr)
+            min_adr = x.dev_search_adr;
+          com_checked++;
         }
       }
-      i = 0;
+      ip_ended = 0;
       foreach (IP_Props x in Search_IP_List)
       {
         if (x.IsChecked && x.dev_search_is_ended)
-          i++;
+          ip_ended++;
         if (x.IsChecked)
         {
-          if (x.dev_search_adr < tmp)
-            tmp = x.dev_search_adr;
+          if (x.dev_search_adr < min_adr)
+            min_adr = x.dev_search_adr;
           if (x.IsChecked)
             ip_checked++;
         }
       }
       // Ended-counts are compared with checked-counts. The search state is cleared here as well as
       // by the button.
-      if ((r == com_scurs) && (i == ip_checked))
+      if ((com_ended == com_checked) && (ip_ended == ip_checked))
       {
         StopSearch();
       }
-      progressBar1.Value = tmp;
-      textBlock1.Text = tmp.ToString() + " (0x" + MyCommonFunc.Byte2Hex(tmp) + "h)";
+      progressBar1.Value = min_adr;
+      textBlock1.Text = min_adr.ToString() + " (0x" + MyCommonFunc.Byte2Hex(min_adr) + "h)";
     }
 
     private void StopSearch()
@@ -182,11 +181,11 @@ namespace mn2
         {
           if (result == 0)
           {
-            Byte prot;
-            Byte conn;
-            UInt16 trans_id;
+            Byte dev_adr;
+            Byte mb_function;
+            UInt16 reg_adr;
             Int16[] md_get_temp = new Int16[len];
-            md_serial.GetDataD_IP(out prot, out conn, out trans_id, len, md_get_temp, ip_adr, port_num);
+            md_serial.GetDataD_IP(out dev_adr, out mb_function, out reg_adr, len, md_get_temp, ip_adr, port_num);
             switch (x.succ_ask_step)
             {
               case 0:
@@ -194,7 +193,7 @@ namespace mn2
                 {
                   x.dev_search_chans = md_get_temp[0];
                   x.succ_ask_step++;
-                  md_serial.Send2_IP_D(x.dev_search_adr, 3, 319, 1, 0, x.i32adr, x.port, 1);
+                  md_serial.Send2_IP_D(x.dev_search_adr, 3, 319, 1, 0, x.i32adr, x.port, (ushort)REQ_ID.SEARCH_DEVS);
                 }
                 else
                   x.succ_ask_step = 3;
@@ -206,13 +205,13 @@ namespace mn2
                   // The archive mark is mapped to 1 for the file archive and 2 for the window
                   // archive. Any other value gives 0.
                   if (md_get_temp[0] == Const.file_arc_mark_const)     // PR_file
-                    x.dev_search_arc = (Byte)1;      // find bufer in ememory - in file
+                    x.dev_search_arc = 1;      // find bufer in ememory - in file
                   else if (md_get_temp[0] == Const.window_arc_mark_const)     // PR_window
-                    x.dev_search_arc = (Byte)2;
+                    x.dev_search_arc = 2;
                   else
-                    x.dev_search_arc = (Byte)0;
+                    x.dev_search_arc = 0;
                   x.succ_ask_step++;
-                  md_serial.Send2_IP_D(x.dev_search_adr, 3, 305, 13, 0, x.i32adr, x.port, 1);
+                  md_serial.Send2_IP_D(x.dev_search_adr, 3, 305, 13, 0, x.i32adr, x.port, (ushort)REQ_ID.SEARCH_DEVS);
                 }
                 else
                   x.succ_ask_step = 3;
@@ -276,7 +275,7 @@ namespace mn2
               if (x.dev_search_adr < 255)
               {
                 x.dev_search_adr++;
-                md_serial.Send2_IP_D(x.dev_search_adr, 3, 304, 1, 0, x.i32adr, x.port, 1);
+                md_serial.Send2_IP_D(x.dev_search_adr, 3, 304, 1, 0, x.i32adr, x.port, (ushort)REQ_ID.SEARCH_DEVS);
               }
               else
                 x.dev_search_is_ended = true;
@@ -295,11 +294,11 @@ namespace mn2
         {
           if (result == 0)
           {
-            Byte prot;
-            Byte conn;
-            UInt16 trans_id;
+            Byte dev_adr;
+            Byte mb_function;
+            UInt16 reg_adr;
             Int16[] md_get_temp = new Int16[len];
-            md_serial.GetDataD_COM(out prot, out conn, out trans_id, len, md_get_temp, com_p);
+            md_serial.GetDataD_COM(out dev_adr, out mb_function, out reg_adr, len, md_get_temp, com_p);
             // succ_ask_step walks through the questions asked of one address. 0 expects the
             // channel count (304), 1 expects the archive mark (319), and 2 expects the 13-word
             // name (305). At 3 the address is finished. A reply of the wrong length jumps straight
@@ -311,7 +310,7 @@ namespace mn2
                 {
                   x.dev_search_chans = md_get_temp[0];
                   x.succ_ask_step++;
-                  md_serial.Send2PortD_COM(x.dev_search_adr, 3, 319, 1, x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], 1);
+                  md_serial.Send2PortD_COM(x.dev_search_adr, 3, 319, 1, x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], (ushort)REQ_ID.SEARCH_DEVS);
                 }
                 else
                   x.succ_ask_step = 3;
@@ -321,13 +320,13 @@ namespace mn2
                 if (len == 1)
                 {
                   if (md_get_temp[0] == Const.file_arc_mark_const)     // PR_file
-                    x.dev_search_arc = (Byte)1;      // find bufer in ememory - in file
+                    x.dev_search_arc = 1;      // find bufer in ememory - in file
                   else if (md_get_temp[0] == Const.window_arc_mark_const)     // PR_window
-                    x.dev_search_arc = (Byte)2;
+                    x.dev_search_arc = 2;
                   else
-                    x.dev_search_arc = (Byte)0;
+                    x.dev_search_arc = 0;
                   x.succ_ask_step++;
-                  md_serial.Send2PortD_COM(x.dev_search_adr, 3, 305, 13, x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], 1);
+                  md_serial.Send2PortD_COM(x.dev_search_adr, 3, 305, 13, x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], (ushort)REQ_ID.SEARCH_DEVS);
                 }
                 else
                   x.succ_ask_step = 3;
@@ -392,7 +391,7 @@ namespace mn2
             // address below.
             if (x.fail_ask_step == 0)
               md_serial.Send2PortD_COM(x.dev_search_adr, 3, (ushort)(x.succ_ask_step == 0 ? 304 : x.succ_ask_step == 1 ? 319 : 305),
-                                       (short)(x.succ_ask_step == 2 ? 13 : 1), x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], 1);
+                                       (short)(x.succ_ask_step == 2 ? 13 : 1), x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], (ushort)REQ_ID.SEARCH_DEVS);
             x.fail_ask_step++;
           }
           // fail_ask_step > 1 means both protocols failed. succ_ask_step above 0 means the unit
@@ -412,7 +411,7 @@ namespace mn2
               {
                 x.dev_search_adr++;
                 // The next address is asked in the protocol that was last tried, not reset to 0.
-                md_serial.Send2PortD_COM(x.dev_search_adr, 3, 304, 1, x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], 1);
+                md_serial.Send2PortD_COM(x.dev_search_adr, 3, 304, 1, x.dev_search_prot, com_p, Const.com_speed_mas[x.Speed_idx], (ushort)REQ_ID.SEARCH_DEVS);
               }
               else
                 x.dev_search_is_ended = true;
@@ -539,7 +538,7 @@ namespace mn2
         }
       }
       // The list is saved even when nothing was ticked.
-      MainWindow.SaveData("listdata.data");
+      MainWindow.SaveData(MainWindow.listfilename);
       Close();
     }
 
@@ -610,13 +609,13 @@ namespace mn2
     private void button5_Click(object sender, RoutedEventArgs e)   //add static ip
     {
       bool exist_in_list = false;
-      foreach(var var in Search_IP_List)
+      foreach(var ip in Search_IP_List)
       {
-        if ((byte.Parse(textBox1.Text) == var.adr1) &&
-             (byte.Parse(textBox2.Text) == var.adr2) &&
-             (byte.Parse(textBox3.Text) == var.adr3) &&
-             (byte.Parse(textBox4.Text) == var.adr4) &&
-             (UInt16.Parse(textBox5.Text) == var.port)
+        if ((byte.Parse(textBox1.Text) == ip.adr1) &&
+             (byte.Parse(textBox2.Text) == ip.adr2) &&
+             (byte.Parse(textBox3.Text) == ip.adr3) &&
+             (byte.Parse(textBox4.Text) == ip.adr4) &&
+             (UInt16.Parse(textBox5.Text) == ip.port)
              )
         {
           exist_in_list = true;

@@ -103,9 +103,9 @@ namespace mn2
                         ar2[0] = (short)prg_num;
                         ar2[1] = (short)step_num;
                         if (curr_dp.type == 0)
-                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 352, 2, ar2, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], 612);
+                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 352, 2, ar2, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], (ushort)REQ_ID.DEV_PRG_START_READ);
                         else
-                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 352, 2, ar2, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, 612);
+                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 352, 2, ar2, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, (ushort)REQ_ID.DEV_PRG_START_READ);
 
                     }; break;
 
@@ -113,9 +113,9 @@ namespace mn2
                 case 1://читает термозадачу                        
                     {
                         if (curr_dp.type == 0)
-                            MainWindow.md_serial.Send2PortD_COM(curr_dp.Adress, 3, 354, 9, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], 612);
+                            MainWindow.md_serial.Send2PortD_COM(curr_dp.Adress, 3, 354, 9, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], (ushort)REQ_ID.DEV_PRG_START_READ);
                         else
-                            MainWindow.md_serial.Send2_IP_D(curr_dp.Adress, 3, 354, 9, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, 612);
+                            MainWindow.md_serial.Send2_IP_D(curr_dp.Adress, 3, 354, 9, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, (ushort)REQ_ID.DEV_PRG_START_READ);
 
                     }; break;
             }
@@ -131,7 +131,7 @@ namespace mn2
 
                 byte adr, cmd;
                 UInt16 adress;
-                Int16[] val = new Int16[(int)_len];
+                Int16[] val = new Int16[_len];
 
                 // The reply data is fetched from the same link type the request used.
                 if (curr_dp.type == 0)
@@ -328,9 +328,9 @@ namespace mn2
                         ar1[0] = (short)prg_num;
                         ar1[1] = (short)step_num;
                         if (curr_dp.type == 0)
-                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 352, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], 613);
+                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 352, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], (ushort)REQ_ID.DEV_PRG_START_WRITE);
                         else
-                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 352, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, 613);
+                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 352, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, (ushort)REQ_ID.DEV_PRG_START_WRITE);
 
                     }; break;
 
@@ -341,57 +341,57 @@ namespace mn2
                     {
                         short[] ar1 = new short[2];
                         ar1[0] = MyCommonFunc.NORM_to_term_steps(curr_prg_struct[step_num].prg_step_type);
-                        ar1[1] = (short)curr_prg_struct[step_num].prg_hold_time;
+                        ar1[1] = curr_prg_struct[step_num].prg_hold_time;
 
                         if (curr_dp.type == 0)
-                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 354, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], 613);
+                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 354, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], (ushort)REQ_ID.DEV_PRG_START_WRITE);
                         else
-                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 354, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, 613);
+                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 354, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, (ushort)REQ_ID.DEV_PRG_START_WRITE);
                     }; break;
 
                 case 2:
                     {
                         short[] ar1 = new short[2];
-                        ar1[0] = (short)curr_prg_struct[step_num].prg_sp;
-                        ar1[1] = (short)curr_prg_struct[step_num].prg_stepend;
+                        ar1[0] = curr_prg_struct[step_num].prg_sp;
+                        ar1[1] = curr_prg_struct[step_num].prg_stepend;
                         if (curr_dp.type == 0)
-                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 356, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], 613);
+                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 356, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], (ushort)REQ_ID.DEV_PRG_START_WRITE);
                         else
-                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 356, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, 613);
+                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 356, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, (ushort)REQ_ID.DEV_PRG_START_WRITE);
 
                     }; break;
 
                 case 3:
                     {
                         short[] ar1 = new short[2];
-                        ar1[0] = (short)curr_prg_struct[step_num].enable_add_prg;
-                        ar1[1] = (short)curr_prg_struct[step_num].prg_kp_num;
+                        ar1[0] = curr_prg_struct[step_num].enable_add_prg;
+                        ar1[1] = curr_prg_struct[step_num].prg_kp_num;
                         if (curr_dp.type == 0)
-                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 358, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], 613);
+                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 358, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], (ushort)REQ_ID.DEV_PRG_START_WRITE);
                         else
-                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 358, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, 613);
+                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 358, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, (ushort)REQ_ID.DEV_PRG_START_WRITE);
                     }; break;
 
                 case 4:
                     {
                         short[] ar1 = new short[2];
-                        ar1[0] = (short)curr_prg_struct[step_num].prg_ki_num;
-                        ar1[1] = (short)curr_prg_struct[step_num].prg_kd_num;
+                        ar1[0] = curr_prg_struct[step_num].prg_ki_num;
+                        ar1[1] = curr_prg_struct[step_num].prg_kd_num;
                         if (curr_dp.type == 0)
-                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 360, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], 613);
+                            MainWindow.md_serial.Send2PortD_array_COM(curr_dp.Adress, 16, 360, 2, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], (ushort)REQ_ID.DEV_PRG_START_WRITE);
                         else
-                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 360, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, 613);
+                            MainWindow.md_serial.Send2_IP_D_array(curr_dp.Adress, 16, 360, 2, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, (ushort)REQ_ID.DEV_PRG_START_WRITE);
                     }; break;
 
                 // The last register, 362, is written alone with function 6 instead of a
                 // two-register write.
                 case 5:
                     {
-                        short ar1 = (short)curr_prg_struct[step_num].prg_pmax_num;
+                        short pmax = curr_prg_struct[step_num].prg_pmax_num;
                         if (curr_dp.type == 0)
-                            MainWindow.md_serial.Send2PortD_COM(curr_dp.Adress, 6, 362, ar1, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], 613);
+                            MainWindow.md_serial.Send2PortD_COM(curr_dp.Adress, 6, 362, pmax, curr_dp.protocol, curr_dp.com_num, Const.com_speed_mas[curr_dp.com_speed_id], (ushort)REQ_ID.DEV_PRG_START_WRITE);
                         else                        
-                        MainWindow.md_serial.Send2_IP_D(curr_dp.Adress, 6, 362, ar1, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, 613);
+                        MainWindow.md_serial.Send2_IP_D(curr_dp.Adress, 6, 362, pmax, curr_dp.protocol, curr_dp.IP_address, curr_dp.IP_port, (ushort)REQ_ID.DEV_PRG_START_WRITE);
 
                     }; break;
 
@@ -405,7 +405,7 @@ namespace mn2
 
                 byte adr, cmd;
                 UInt16 adress;
-                Int16[] val = new Int16[(int)_len];
+                Int16[] val = new Int16[_len];
 
                 if (curr_dp.type == 0)
                     MainWindow.md_serial.GetDataD_COM(out adr, out cmd, out adress, _len, val, curr_dp.com_num);

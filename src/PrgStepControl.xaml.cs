@@ -40,7 +40,7 @@ namespace mn2
 
             // The combo item order must match the numeric step types: 0 stop, 1 hold, 2 and 3
             // heating and lowering, 4 jump, 5 power, 6 cooling.
-            step_type_combo.SelectedIndex = (int)curr_prg_struct_x.prg_step_type;
+            step_type_combo.SelectedIndex = curr_prg_struct_x.prg_step_type;
 
             // Kp and Kd are kept in tenths, so a stored 25 shows as 2.5, while Ki and Pmax are
             // shown as stored.
@@ -70,7 +70,7 @@ namespace mn2
                 SP_tb.Text = "Уставка";
                 SP_value.Text = MyCommonFunc.GetDotFormat(curr_prg_struct_x.prg_sp / 10.0f);
                 SP_units.Text = "ºC";
-                goto_tb.SelectedIndex = (int)curr_prg_struct_x.prg_stepend;
+                goto_tb.SelectedIndex = curr_prg_struct_x.prg_stepend;
              
 
             }
@@ -90,7 +90,7 @@ namespace mn2
                 SP_tb.Text = "Уставка";
                 SP_value.Text = MyCommonFunc.GetDotFormat(curr_prg_struct_x.prg_sp / 10.0f);
                 SP_units.Text = "ºC";
-                goto_tb.SelectedIndex = (int)curr_prg_struct_x.prg_stepend;
+                goto_tb.SelectedIndex = curr_prg_struct_x.prg_stepend;
             }
             else if (curr_prg_struct_x.prg_step_type == 5)//POWER
             {
@@ -104,7 +104,7 @@ namespace mn2
                 SP_tb.Text = "Уставка";
                 SP_value.Text = MyCommonFunc.GetDotFormat(curr_prg_struct_x.prg_sp / 10.0f);
                 SP_units.Text = "ºC";
-                goto_tb.SelectedIndex = (int)curr_prg_struct_x.prg_stepend;
+                goto_tb.SelectedIndex = curr_prg_struct_x.prg_stepend;
             }
             else if (curr_prg_struct_x.prg_step_type == 4)//JUMP
             {
@@ -202,7 +202,7 @@ namespace mn2
 
         private void Hold_value_LostFocus(object sender, RoutedEventArgs e)
         {
-                TextBox kt = sender as TextBox;
+                TextBox tb = sender as TextBox;
                 // Jump and hold steps parse an integer. The other types parse a decimal and store
                 // it times ten.
                 if (curr_prg_struct_x.prg_step_type == 4 || curr_prg_struct_x.prg_step_type == 1)//STEP JUMP or CONST
@@ -211,7 +211,7 @@ namespace mn2
                     short res = 0;
                     // If the text does not parse, the stored value stays and redraw_step puts the
                     // old text back.
-                    if (short.TryParse(kt.Text, out res))
+                    if (short.TryParse(tb.Text, out res))
                     {
 
                         // The user enters a one-based program number, which is stored zero-based,
@@ -224,27 +224,27 @@ namespace mn2
                 else
                 {
                     // An empty field is read as zero rather than left blank.
-                    if (kt.Text.Length == 0) kt.Text = "0,0";
-                    int ll = 0;
+                    if (tb.Text.Length == 0) tb.Text = "0,0";
+                    int comma_count = 0;
                     // Only the second comma is removed before the loop stops, so "1,2,3" becomes
                     // "1,23". A later comma still makes parsing fail and the old value is kept.
-                    for (int i = 0; i < kt.Text.Length; i++)
+                    for (int i = 0; i < tb.Text.Length; i++)
                     {
-                        if (kt.Text[i] == ',')
+                        if (tb.Text[i] == ',')
                         {
-                            if (ll > 0)
+                            if (comma_count > 0)
                             {
-                                kt.Text = kt.Text.Remove(i, 1);
+                                tb.Text = tb.Text.Remove(i, 1);
                                 break;
                             }
-                            ll++;
+                            comma_count++;
                         }
                     }
 
                     float b = 0.0f;
                     // float.TryParse uses the current culture. The comma typed here is read as the
                     // decimal separator only under cultures that use it.
-                    if (float.TryParse(kt.Text, out b))
+                    if (float.TryParse(tb.Text, out b))
                     {
                         b = b * 10;
                         if (b > 31999.0f)
@@ -291,26 +291,26 @@ namespace mn2
 
         private void SP_value_LostFocus(object sender, RoutedEventArgs e)
         {
-                TextBox kt = sender as TextBox;
+                TextBox tb = sender as TextBox;
                 // The setpoint is handled like the rate value: empty means zero, a second comma is
                 // dropped, and the value is stored in tenths of ºC.
-                if (kt.Text.Length == 0) kt.Text = "0,0";
-                int ll = 0;
-                for (int i = 0; i < kt.Text.Length; i++)
+                if (tb.Text.Length == 0) tb.Text = "0,0";
+                int comma_count = 0;
+                for (int i = 0; i < tb.Text.Length; i++)
                 {
-                    if (kt.Text[i] == ',')
+                    if (tb.Text[i] == ',')
                     {
-                        if (ll > 0)
+                        if (comma_count > 0)
                         {
-                            kt.Text = kt.Text.Remove(i, 1);
+                            tb.Text = tb.Text.Remove(i, 1);
                             break;
                         }
-                        ll++;
+                        comma_count++;
                     }
                 }
 
                 float b = 0.0f;
-                if (float.TryParse(kt.Text, out b))
+                if (float.TryParse(tb.Text, out b))
                 {
                     b = b * 10;
                     if (b > 31999.0f)
@@ -342,12 +342,12 @@ namespace mn2
 
         private void pmax_value_LostFocus(object sender, RoutedEventArgs e)
         {
-                TextBox kt = sender as TextBox;
+                TextBox tb = sender as TextBox;
                 // An empty Pmax field falls back to 1, the lowest allowed value.
-                if (kt.Text.Length == 0) kt.Text = "1";
+                if (tb.Text.Length == 0) tb.Text = "1";
                 
                 short b = 0;
-                if (short.TryParse(kt.Text, out b))
+                if (short.TryParse(tb.Text, out b))
                 {
                     // Pmax is kept as a whole percentage from 1 to 100.
                     if (b > 100)
@@ -378,13 +378,13 @@ namespace mn2
 
         private void ki_value_LostFocus(object sender, RoutedEventArgs e)
         {
-                TextBox kt = sender as TextBox;
+                TextBox tb = sender as TextBox;
                 // Ki is a whole number, empty means 1, and it is kept from 1 to 9999 without
                 // scaling.
-                if (kt.Text.Length == 0) kt.Text = "1";
+                if (tb.Text.Length == 0) tb.Text = "1";
 
                 short b = 0;
-                if (short.TryParse(kt.Text, out b))
+                if (short.TryParse(tb.Text, out b))
                 {
                     if (b > 9999)
                     {
@@ -415,24 +415,24 @@ namespace mn2
 
         private void kp_value_LostFocus(object sender, RoutedEventArgs e)
         {
-                TextBox kt = sender as TextBox;
-                if (kt.Text.Length == 0) kt.Text = "0,0";
-                int ll = 0;
-                for (int i = 0; i < kt.Text.Length; i++)
+                TextBox tb = sender as TextBox;
+                if (tb.Text.Length == 0) tb.Text = "0,0";
+                int comma_count = 0;
+                for (int i = 0; i < tb.Text.Length; i++)
                 {
-                    if (kt.Text[i] == ',')
+                    if (tb.Text[i] == ',')
                     {
-                        if (ll > 0)
+                        if (comma_count > 0)
                         {
-                            kt.Text = kt.Text.Remove(i, 1);
+                            tb.Text = tb.Text.Remove(i, 1);
                             break;
                         }
-                        ll++;
+                        comma_count++;
                     }
                 }
 
                 float b = 0.0f;
-                if (float.TryParse(kt.Text, out b))
+                if (float.TryParse(tb.Text, out b))
                 {
                     // Kp is stored in tenths and kept from 0 to 9999, so 2,5 is stored as 25.
                     b = b * 10;
@@ -465,24 +465,24 @@ namespace mn2
 
         private void kd_value_LostFocus(object sender, RoutedEventArgs e)
         {
-                TextBox kt = sender as TextBox;
-                if (kt.Text.Length == 0) kt.Text = "0,0";
-                int ll = 0;
-                for (int i = 0; i < kt.Text.Length; i++)
+                TextBox tb = sender as TextBox;
+                if (tb.Text.Length == 0) tb.Text = "0,0";
+                int comma_count = 0;
+                for (int i = 0; i < tb.Text.Length; i++)
                 {
-                    if (kt.Text[i] == ',')
+                    if (tb.Text[i] == ',')
                     {
-                        if (ll > 0)
+                        if (comma_count > 0)
                         {
-                            kt.Text = kt.Text.Remove(i, 1);
+                            tb.Text = tb.Text.Remove(i, 1);
                             break;
                         }
-                        ll++;
+                        comma_count++;
                     }
                 }
 
                 float b = 0.0f;
-                if (float.TryParse(kt.Text, out b))
+                if (float.TryParse(tb.Text, out b))
                 {
                     // Kd uses the same range and tenths scaling as Kp.
                     b = b * 10;

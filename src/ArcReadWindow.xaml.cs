@@ -229,12 +229,12 @@ namespace mn2
 		{
 			// The start is the hour before the current one and the end is the top of the current
 			// hour. At 14:35 the range is 13:00 to 14:00.
-			DateTime end_now                = DateTime.Now;
-			DateTime end_time               = new DateTime(end_now.Year, end_now.Month, end_now.Day, end_now.Hour, 0, 0);
-			end_time                        = end_time.AddHours(-1);
-			DateTime start_time             = end_time.AddHours(1);
-			dateTimePicker1.Value           = end_time;
-			dateTimePicker2.Value           = start_time;
+			DateTime now                    = DateTime.Now;
+			DateTime start_time             = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0);
+			start_time                      = start_time.AddHours(-1);
+			DateTime end_time               = start_time.AddHours(1);
+			dateTimePicker1.Value           = start_time;
+			dateTimePicker2.Value           = end_time;
 		}
 
         private void button1_Click(object sender, RoutedEventArgs e)
@@ -390,24 +390,23 @@ namespace mn2
                     {
                         // A record is skipped if any existing record has the same timestamp. No
                         // other field is compared. Skipped records still count toward progress.
-                        bool flag = true;
+                        bool is_new = true;
                         foreach (dev_data_struct m in i.dev_dg_list)
                         {
                             // если в новых есть такая метка времени то не добавляем в общий лист
                             if (j.DateTime_val == m.DateTime_val)
                             {
-                                flag = false;
+                                is_new = false;
                             }
                         }
-                        if (flag) i.dev_dg_list.Add(j);
+                        if (is_new) i.dev_dg_list.Add(j);
 
                         // просчитываем прогресс выполнения и шлем сообщение
                         n++;
                         // The result is a percentage of all archive records. With total_count 250,
                         // n = 125 gives 125 / 2.5 = 50. The loop never runs when total_count is 0,
                         // so there is no division by zero.
-                        int process             = (int)(n / (total_count / 100f));
-                        add_worker.ReportProgress(process);
+                        add_worker.ReportProgress((int)(n / (total_count / 100f)));
                     }
                     // еще раз сортируем
                     i.dev_dg_list.Sort(MyCommonFunc.ddsCompareByTime);
@@ -415,9 +414,9 @@ namespace mn2
             }
 
             add_worker.ReportProgress(100);
-            // формируем из списка тип ObservableDataSource для каждого 
+            // формируем из списка списки one_chan_list для каждого 
             // канала для построения графиков из новых данных
-            // и сразу наполняем ObservableDataSource данными
+            // и сразу наполняем их данными
 
             foreach (DevProps i in MainWindow.MainDevList)
             {

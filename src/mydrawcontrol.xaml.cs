@@ -58,7 +58,7 @@ namespace mn2
             double x_curr_val = 0;
             // шаги пошагового таймлага рисуются по 40 точек сверх времени программы
             double step_lag_width = 0;
-            int prev_flex=200, flex_ind=1;
+            int prev_sp=200, step_type=1;
             for (int i = 0; i < StCnt; i++)
             {
                 // если это пауза	
@@ -69,24 +69,24 @@ namespace mn2
                 // если это таймлаг с увеличением
                 else if (PrgEdit.curr_prg_struct[i].prg_step_type == 2)
                 {
-                    if (prev_flex > PrgEdit.curr_prg_struct[i].prg_sp)
+                    if (prev_sp > PrgEdit.curr_prg_struct[i].prg_sp)
                     {
                         
                     }
                     else
                     {
                         // если продолжительность нагрева равна нулю, то x_curr_val увеличивается на 0
-                        double y;
-                        y = PrgEdit.curr_prg_struct[i].prg_sp - prev_flex;
-                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) y = 0;
-                        else y *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
-                        x_curr_val += y;
+                        double step_len;
+                        step_len = PrgEdit.curr_prg_struct[i].prg_sp - prev_sp;
+                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) step_len = 0;
+                        else step_len *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
+                        x_curr_val += step_len;
                     }
                 }
                 // если это таймлаг с уменьшением
                 else if (PrgEdit.curr_prg_struct[i].prg_step_type == 3)
                 {
-                    if (prev_flex <PrgEdit.curr_prg_struct[i].prg_sp)
+                    if (prev_sp <PrgEdit.curr_prg_struct[i].prg_sp)
                     {
                         
                     }
@@ -94,40 +94,40 @@ namespace mn2
                     else
                     {
                         // если продолжительность нагрева равна нулю, то x_curr_val увеличивается на 0
-                        double y;
-                        y = prev_flex- PrgEdit.curr_prg_struct[i].prg_sp ;
-                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) y = 0;
-                        else y *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
-                        x_curr_val += y;
+                        double step_len;
+                        step_len = prev_sp- PrgEdit.curr_prg_struct[i].prg_sp ;
+                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) step_len = 0;
+                        else step_len *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
+                        x_curr_val += step_len;
                     }
                 }
                 else if (PrgEdit.curr_prg_struct[i].prg_step_type == 6)
                 {
-                    if (prev_flex < PrgEdit.curr_prg_struct[i].prg_sp)
+                    if (prev_sp < PrgEdit.curr_prg_struct[i].prg_sp)
                     {
                         // если продолжительность нагрева равна нулю, то x_curr_val увеличивается на 0
-                        double y;
-                        y = PrgEdit.curr_prg_struct[i].prg_sp - prev_flex;
-                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) y = 0;
-                        else y *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
-                        x_curr_val += y;
+                        double step_len;
+                        step_len = PrgEdit.curr_prg_struct[i].prg_sp - prev_sp;
+                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) step_len = 0;
+                        else step_len *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
+                        x_curr_val += step_len;
                     }
                     else
                     {
                         // если продолжительность нагрева равна нулю, то x_curr_val увеличивается на 0
-                        double y;
-                       y= prev_flex - PrgEdit.curr_prg_struct[i].prg_sp;
-                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) y = 0;
-                        else y *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
-                        x_curr_val += y;
+                        double step_len;
+                       step_len= prev_sp - PrgEdit.curr_prg_struct[i].prg_sp;
+                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) step_len = 0;
+                        else step_len *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
+                        x_curr_val += step_len;
                     }
                 }
                 else if (PrgEdit.curr_prg_struct[i].prg_step_type == 4) step_lag_width += 40;
                 // базовая уставка - уставка последнего шага, у которого она есть (не переход и не стоп)
-                flex_ind = PrgEdit.curr_prg_struct[i].prg_step_type;
-                if ((flex_ind == 1) || (flex_ind == 2) || (flex_ind == 3)|| (flex_ind == 6) || (flex_ind==5 ))
+                step_type = PrgEdit.curr_prg_struct[i].prg_step_type;
+                if ((step_type == 1) || (step_type == 2) || (step_type == 3)|| (step_type == 6) || (step_type==5 ))
                 {
-                    prev_flex = PrgEdit.curr_prg_struct[i].prg_sp;
+                    prev_sp = PrgEdit.curr_prg_struct[i].prg_sp;
                 }
 
             }
@@ -148,220 +148,220 @@ namespace mn2
             for (int i = 0; i < 11; i++)
             {
                 // элемент шкалы
-                FormattedText x_val = new FormattedText(MyCommonFunc.GetDotFormat((float)(MinVal+i*(space_height/ValRatio))/10.0f),
+                FormattedText scale_text = new FormattedText(MyCommonFunc.GetDotFormat((float)(MinVal+i*(space_height/ValRatio))/10.0f),
                        System.Globalization.CultureInfo.GetCultureInfo("ru-ru"),
                        System.Windows.FlowDirection.LeftToRight,
                        new Typeface("Verdana"), 12, System.Windows.Media.Brushes.Black);
-                drawingContext.DrawText(x_val, new Point(left_offset + 55 - x_val.Width, bottom_offset-(space_height*i+1f) - 6));
+                drawingContext.DrawText(scale_text, new Point(left_offset + 55 - scale_text.Width, bottom_offset-(space_height*i+1f) - 6));
             }
 
             // Рисуем граф
             // откуда начинаем рисовать граф
             double x_start_val = 0;
-            // коэффициент Поправка для размещения максимума и минимума на графике для оси ординат
+            // коэффициент Поправка для размещения максимума и минимума на графике для оси абсцисс
             double x_ratio= Math.Max(0, right_offset - (left_offset + LeftInd) - step_lag_width)/(x_curr_val- x_start_val);
 
             // определяем с чего начать рисовать линию
             double prev_x_curr_val, prev_y_curr_val;
             Pen Pn1 = new Pen(Brushes.SkyBlue, 2);
-            prev_x_curr_val = 0; prev_flex = 200; prev_y_curr_val = (prev_flex - MinVal) * ValRatio;
-            flex_ind = 1;
+            prev_x_curr_val = 0; prev_sp = 200; prev_y_curr_val = (prev_sp - MinVal) * ValRatio;
+            step_type = 1;
             for (int i = 0; i < StCnt; i++)
             {
                 // рисуем участок стабилизации
                 if (PrgEdit.curr_prg_struct[i].prg_step_type == 1)
                 {
-                    double y1 = x_ratio * PrgEdit.curr_prg_struct[i].prg_hold_time;
-                    double x1 = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
+                    double hold_width = x_ratio * PrgEdit.curr_prg_struct[i].prg_hold_time;
+                    double sp_y = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
                     // делаем пунктирную линию
                     if (i > 0)
                     {
                         Pen Pn2 = new Pen(Brushes.Green, 2);
                         Pn2.DashStyle = DashStyles.Dot;
-                        drawingContext.DrawLine(Pn2, new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - x1));
+                        drawingContext.DrawLine(Pn2, new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - sp_y));
                     }
-                    drawingContext.DrawLine(new Pen(Brushes.Green, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - x1-1), new Point(left_offset + LeftInd + prev_x_curr_val + y1, bottom_offset - x1-1));
+                    drawingContext.DrawLine(new Pen(Brushes.Green, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - sp_y-1), new Point(left_offset + LeftInd + prev_x_curr_val + hold_width, bottom_offset - sp_y-1));
                     // задаем размер прямоугольнику
 
-                    prev_y_curr_val = x1;
+                    prev_y_curr_val = sp_y;
                     if (i == PrgEdit.curr_step)
                     {
                         drawingContext.DrawRectangle(Brushes.Transparent, Pn1,
-                            new Rect(left_offset + LeftInd + prev_x_curr_val - 9, bottom_offset - x1 - 1 - 9, 
-                            (left_offset + LeftInd + prev_x_curr_val + 9 + y1)-(left_offset + LeftInd + prev_x_curr_val - 9),
-                            (bottom_offset - x1 - 1 + 9) - (bottom_offset - x1 - 1 - 9)));
+                            new Rect(left_offset + LeftInd + prev_x_curr_val - 9, bottom_offset - sp_y - 1 - 9, 
+                            (left_offset + LeftInd + prev_x_curr_val + 9 + hold_width)-(left_offset + LeftInd + prev_x_curr_val - 9),
+                            (bottom_offset - sp_y - 1 + 9) - (bottom_offset - sp_y - 1 - 9)));
                     }
-                    prev_x_curr_val += y1;
+                    prev_x_curr_val += hold_width;
                 }
                 // таймлаг, то есть изменение температуры во времени
                 else if (PrgEdit.curr_prg_struct[i].prg_step_type == 2)
                 {
-                    double dif_temp = 0;
-                    double y1 = 0;
-                    double x1 = 0;
-                    double x2 = 0;
+                    double step_width = 0;
+                    double sp_y = 0;
+                    double upper_y = 0;
+                    double lower_y = 0;
                     // если температура уменьшается
-                    if (prev_flex > PrgEdit.curr_prg_struct[i].prg_sp)
+                    if (prev_sp > PrgEdit.curr_prg_struct[i].prg_sp)
                     {
-                        dif_temp = 2;
-                        y1 = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
+                        step_width = 2;
+                        sp_y = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
                         // делаем вертикальную пунктирную линию
                         Pen Pn2 = new Pen(Brushes.Red, 2);
                         Pn2.DashStyle = DashStyles.Dot;
-                        drawingContext.DrawLine(Pn2, new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - y1-1));
-                        x1 = prev_y_curr_val;
-                        x2 = y1;
+                        drawingContext.DrawLine(Pn2, new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - sp_y-1));
+                        upper_y = prev_y_curr_val;
+                        lower_y = sp_y;
                     }
                     // если температура увеличивается
                     else
                     {
-                        dif_temp = (PrgEdit.curr_prg_struct[i].prg_sp - prev_flex);
-                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) dif_temp = 0;
-                        else dif_temp *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
-                        dif_temp *= x_ratio;
-                        y1 = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
+                        step_width = (PrgEdit.curr_prg_struct[i].prg_sp - prev_sp);
+                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) step_width = 0;
+                        else step_width *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
+                        step_width *= x_ratio;
+                        sp_y = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
                         // рисуем линию
-                        drawingContext.DrawLine(new Pen(Brushes.Red, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val + dif_temp, bottom_offset - y1-1));
-                        x1 = y1;
-                        x2 = prev_y_curr_val;
+                        drawingContext.DrawLine(new Pen(Brushes.Red, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val + step_width, bottom_offset - sp_y-1));
+                        upper_y = sp_y;
+                        lower_y = prev_y_curr_val;
 
                     }
-                    prev_y_curr_val = y1;
+                    prev_y_curr_val = sp_y;
 
                     if (i == PrgEdit.curr_step)
                     {
-                        double sec_x_curr_val = left_offset + LeftInd + prev_x_curr_val - 9;
-                        double sec_y_curr_val = (bottom_offset - x1 - 1 - 9);
-                        double xx_curr_val = left_offset + LeftInd + prev_x_curr_val + 9 + dif_temp;
-                        double yy_curr_val = (bottom_offset - x2 - 1 + 9);
-                        drawingContext.DrawRectangle(Brushes.Transparent, Pn1, new Rect(sec_x_curr_val, sec_y_curr_val, Math.Abs(xx_curr_val - sec_x_curr_val), Math.Abs(yy_curr_val - sec_y_curr_val)));
+                        double rect_left = left_offset + LeftInd + prev_x_curr_val - 9;
+                        double rect_top = (bottom_offset - upper_y - 1 - 9);
+                        double rect_right = left_offset + LeftInd + prev_x_curr_val + 9 + step_width;
+                        double rect_bottom = (bottom_offset - lower_y - 1 + 9);
+                        drawingContext.DrawRectangle(Brushes.Transparent, Pn1, new Rect(rect_left, rect_top, Math.Abs(rect_right - rect_left), Math.Abs(rect_bottom - rect_top)));
                     }
-                    prev_x_curr_val += dif_temp;
+                    prev_x_curr_val += step_width;
                 }
                 // таймлаг, то есть изменение температуры во времени
                 else if (PrgEdit.curr_prg_struct[i].prg_step_type == 3)
                 {
-                    double dif_temp = 0;
-                    double y1 = 0;
-                    double x1 = 0;
-                    double x2 = 0;
+                    double step_width = 0;
+                    double sp_y = 0;
+                    double upper_y = 0;
+                    double lower_y = 0;
                     // если температура увеличивается
-                    if (prev_flex < PrgEdit.curr_prg_struct[i].prg_sp)
+                    if (prev_sp < PrgEdit.curr_prg_struct[i].prg_sp)
                     {
-                        dif_temp = 2;
-                        y1 = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
+                        step_width = 2;
+                        sp_y = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
                         // делаем вертикальную пунктирную линию
                         Pen Pn2 = new Pen(Brushes.Blue, 2);
                         Pn2.DashStyle = DashStyles.Dot;
-                        drawingContext.DrawLine(Pn2, new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - y1-1));
-                        x2 = prev_y_curr_val;
-                        x1 = y1;
+                        drawingContext.DrawLine(Pn2, new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - sp_y-1));
+                        lower_y = prev_y_curr_val;
+                        upper_y = sp_y;
                     }
                     // если температура уменьшается
                     else
                     {
-                        dif_temp = (prev_flex - PrgEdit.curr_prg_struct[i].prg_sp);
-                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) dif_temp = 0;
-                        else dif_temp *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
-                        dif_temp *= x_ratio;
-                        y1 = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
+                        step_width = (prev_sp - PrgEdit.curr_prg_struct[i].prg_sp);
+                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) step_width = 0;
+                        else step_width *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
+                        step_width *= x_ratio;
+                        sp_y = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
                         // рисуем линию
-                        drawingContext.DrawLine(new Pen(Brushes.Blue, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val + dif_temp, bottom_offset - y1-1));
-                        x1 = prev_y_curr_val;
-                        x2 = y1;
+                        drawingContext.DrawLine(new Pen(Brushes.Blue, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val + step_width, bottom_offset - sp_y-1));
+                        upper_y = prev_y_curr_val;
+                        lower_y = sp_y;
                     }
 
-                    prev_y_curr_val = y1;
+                    prev_y_curr_val = sp_y;
 
                     if (i == PrgEdit.curr_step)
                     {
-                        double sec_x_curr_val = left_offset + LeftInd + prev_x_curr_val - 9;
-                        double sec_y_curr_val = (bottom_offset - x1 - 1 - 9);
-                        double xx_curr_val = left_offset + LeftInd + prev_x_curr_val + 9 + dif_temp;
-                        double yy_curr_val = (bottom_offset - x2 - 1 + 9);
-                        drawingContext.DrawRectangle(Brushes.Transparent, Pn1, new Rect(sec_x_curr_val, sec_y_curr_val, Math.Abs(xx_curr_val - sec_x_curr_val), Math.Abs(yy_curr_val - sec_y_curr_val)));
+                        double rect_left = left_offset + LeftInd + prev_x_curr_val - 9;
+                        double rect_top = (bottom_offset - upper_y - 1 - 9);
+                        double rect_right = left_offset + LeftInd + prev_x_curr_val + 9 + step_width;
+                        double rect_bottom = (bottom_offset - lower_y - 1 + 9);
+                        drawingContext.DrawRectangle(Brushes.Transparent, Pn1, new Rect(rect_left, rect_top, Math.Abs(rect_right - rect_left), Math.Abs(rect_bottom - rect_top)));
                     }
-                    prev_x_curr_val += dif_temp;
+                    prev_x_curr_val += step_width;
                 }
                 // таймлаг, то есть изменение температуры во времени
                 else if (PrgEdit.curr_prg_struct[i].prg_step_type == 6)
                 {
-                    double dif_temp = 0;
-                    double y1 = 0;
-                    double x1 = 0;
-                    double x2 = 0;
+                    double step_width = 0;
+                    double sp_y = 0;
+                    double upper_y = 0;
+                    double lower_y = 0;
                     // если температура увеличивается
-                    if (PrgEdit.curr_prg_struct[i].prg_sp >prev_flex)
+                    if (PrgEdit.curr_prg_struct[i].prg_sp >prev_sp)
                     {
-                        dif_temp = PrgEdit.curr_prg_struct[i].prg_sp - prev_flex;
-                       if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) dif_temp = 0;
-                        else dif_temp *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
-                        dif_temp *= x_ratio;
-                        y1 = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
+                        step_width = PrgEdit.curr_prg_struct[i].prg_sp - prev_sp;
+                       if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) step_width = 0;
+                        else step_width *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
+                        step_width *= x_ratio;
+                        sp_y = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
                         // рисуем линию
-                        drawingContext.DrawLine(new Pen(Brushes.Violet, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val + dif_temp, bottom_offset - y1-1));
-                        x2 = prev_y_curr_val;
-                        x1 = y1;
+                        drawingContext.DrawLine(new Pen(Brushes.Violet, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val + step_width, bottom_offset - sp_y-1));
+                        lower_y = prev_y_curr_val;
+                        upper_y = sp_y;
                     }
                     // если температура уменьшается
                     else
                     {
-                        dif_temp = prev_flex- PrgEdit.curr_prg_struct[i].prg_sp;
-                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) dif_temp = 0;
-                        else dif_temp *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
-                        dif_temp *= x_ratio;
-                        y1 = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
+                        step_width = prev_sp- PrgEdit.curr_prg_struct[i].prg_sp;
+                        if (PrgEdit.curr_prg_struct[i].prg_hold_time == 0) step_width = 0;
+                        else step_width *= 60.0f / PrgEdit.curr_prg_struct[i].prg_hold_time;
+                        step_width *= x_ratio;
+                        sp_y = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
                         // рисуем линию
-                        drawingContext.DrawLine(new Pen(Brushes.Violet, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val + dif_temp, bottom_offset - y1-1));
-                        x2 = y1;
-                        x1 = prev_y_curr_val;
+                        drawingContext.DrawLine(new Pen(Brushes.Violet, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val-1), new Point(left_offset + LeftInd + prev_x_curr_val + step_width, bottom_offset - sp_y-1));
+                        lower_y = sp_y;
+                        upper_y = prev_y_curr_val;
 
                     }
 
-                    prev_y_curr_val = y1;
+                    prev_y_curr_val = sp_y;
 
                     if (i == PrgEdit.curr_step)
                     {
-                        double sec_x_curr_val = left_offset + LeftInd + prev_x_curr_val - 9;
-                        double sec_y_curr_val = (bottom_offset - x1 - 1 - 9);
-                        double xx_curr_val = left_offset + LeftInd + prev_x_curr_val + 9 + dif_temp;
-                        double yy_curr_val = (bottom_offset - x2 - 1 + 9);
-                        drawingContext.DrawRectangle(Brushes.Transparent, Pn1, new Rect(sec_x_curr_val, sec_y_curr_val, Math.Abs(xx_curr_val - sec_x_curr_val), Math.Abs(yy_curr_val - sec_y_curr_val)));
+                        double rect_left = left_offset + LeftInd + prev_x_curr_val - 9;
+                        double rect_top = (bottom_offset - upper_y - 1 - 9);
+                        double rect_right = left_offset + LeftInd + prev_x_curr_val + 9 + step_width;
+                        double rect_bottom = (bottom_offset - lower_y - 1 + 9);
+                        drawingContext.DrawRectangle(Brushes.Transparent, Pn1, new Rect(rect_left, rect_top, Math.Abs(rect_right - rect_left), Math.Abs(rect_bottom - rect_top)));
                     }
-                    prev_x_curr_val += dif_temp;
+                    prev_x_curr_val += step_width;
                 }
                 // пошаговый таймлаг
                 else if (PrgEdit.curr_prg_struct[i].prg_step_type == 4)
                 {
                     // приставка
-                    double dif_temp = 40;
+                    double step_width = 40;
                     
-                    drawingContext.DrawLine(new Pen(Brushes.Bisque, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val), new Point(left_offset + LeftInd + prev_x_curr_val + dif_temp, bottom_offset - prev_y_curr_val));
+                    drawingContext.DrawLine(new Pen(Brushes.Bisque, 2), new Point(left_offset + LeftInd + prev_x_curr_val, bottom_offset - prev_y_curr_val), new Point(left_offset + LeftInd + prev_x_curr_val + step_width, bottom_offset - prev_y_curr_val));
 
                     // круг
-                    drawingContext.DrawEllipse(Brushes.Green, new Pen(Brushes.LawnGreen, 2), new Point(left_offset + LeftInd + prev_x_curr_val + dif_temp, bottom_offset - prev_y_curr_val), 12, 12);
+                    drawingContext.DrawEllipse(Brushes.Green, new Pen(Brushes.LawnGreen, 2), new Point(left_offset + LeftInd + prev_x_curr_val + step_width, bottom_offset - prev_y_curr_val), 12, 12);
                     // вводим число
                     FormattedText st_num = new FormattedText((PrgEdit.curr_prg_struct[i].prg_hold_time + 1).ToString(),
                     System.Globalization.CultureInfo.GetCultureInfo("ru-ru"),
                     System.Windows.FlowDirection.LeftToRight,
                     new Typeface("Verdana"), 12, System.Windows.Media.Brushes.Yellow);
-                    drawingContext.DrawText(st_num, new Point(left_offset + LeftInd + prev_x_curr_val + dif_temp - st_num.Width / 2.0, bottom_offset - prev_y_curr_val - st_num.Height / 2.0));
+                    drawingContext.DrawText(st_num, new Point(left_offset + LeftInd + prev_x_curr_val + step_width - st_num.Width / 2.0, bottom_offset - prev_y_curr_val - st_num.Height / 2.0));
 
                     if (i == PrgEdit.curr_step)
                     {
                         // цифры от граница прямоугольника
                         double nearest_to_yaxs = 12;
-                        double sec_x_curr_val = left_offset + LeftInd + prev_x_curr_val - nearest_to_yaxs + dif_temp;
-                        double sec_y_curr_val = bottom_offset - prev_y_curr_val - nearest_to_yaxs;
+                        double rect_left = left_offset + LeftInd + prev_x_curr_val - nearest_to_yaxs + step_width;
+                        double rect_top = bottom_offset - prev_y_curr_val - nearest_to_yaxs;
                        
-                        double xx_curr_val = left_offset + LeftInd + prev_x_curr_val + nearest_to_yaxs + dif_temp;
-                        double yy_curr_val = bottom_offset - prev_y_curr_val  + nearest_to_yaxs;
-                       drawingContext.DrawRectangle(Brushes.Transparent, Pn1, new Rect(sec_x_curr_val, sec_y_curr_val, Math.Abs(xx_curr_val - sec_x_curr_val), Math.Abs(yy_curr_val - sec_y_curr_val)));
+                        double rect_right = left_offset + LeftInd + prev_x_curr_val + nearest_to_yaxs + step_width;
+                        double rect_bottom = bottom_offset - prev_y_curr_val  + nearest_to_yaxs;
+                       drawingContext.DrawRectangle(Brushes.Transparent, Pn1, new Rect(rect_left, rect_top, Math.Abs(rect_right - rect_left), Math.Abs(rect_bottom - rect_top)));
                     }
 
                     // окончание рисования круга
 
-                    prev_x_curr_val += dif_temp;
+                    prev_x_curr_val += step_width;
 
                 }
                 else if (PrgEdit.curr_prg_struct[i].prg_step_type == 5)
@@ -369,10 +369,10 @@ namespace mn2
                     prev_y_curr_val = (PrgEdit.curr_prg_struct[i].prg_sp - MinVal) * ValRatio;
                 }
                 // базовая уставка - уставка последнего шага, у которого она есть (не переход и не стоп)
-                flex_ind = PrgEdit.curr_prg_struct[i].prg_step_type;
-                if ((flex_ind == 1) || (flex_ind == 2) || (flex_ind == 3) || (flex_ind == 6) || (flex_ind == 5))
+                step_type = PrgEdit.curr_prg_struct[i].prg_step_type;
+                if ((step_type == 1) || (step_type == 2) || (step_type == 3) || (step_type == 6) || (step_type == 5))
                 {
-                    prev_flex = PrgEdit.curr_prg_struct[i].prg_sp;
+                    prev_sp = PrgEdit.curr_prg_struct[i].prg_sp;
                 }
             }
         }

@@ -292,9 +292,7 @@ namespace mn2
                 }
                 else
                 {
-                    int i1 = check_P_list.IndexOf(box);
-                    int i2 = (i1 - 1) * 3 + 2;
-                    my_chart.Plot1.Series.ElementAt(i2).Visibility = Visibility.Hidden;
+                    my_chart.Plot1.Series.ElementAt((check_P_list.IndexOf(box) - 1) * 3 + 2).Visibility = Visibility.Hidden;
                 }
             }
             else
@@ -506,9 +504,8 @@ namespace mn2
                 data_block[i] = new MyChanBlock(this, i);
                 data_block[i].chan_tb.Text = (i + 1).ToString();
                 data_block[i].data_mySP_tb.Text = MyCommonFunc.DevType2DataStr(dev_type, my_sp_vals[i]);
-                // Zero is taken to be TERMODAT, the only type shown with SP/P fields. Every other
-                // type hides them.
-                if (dev_type != 0)
+                // TERMODAT is the only type shown with SP/P fields. Every other type hides them.
+                if (dev_type != DEV_TYPE.TERMODAT_INT)
                 {
                     data_block[i].data_SP_tb.Visibility = Visibility.Collapsed;
                     data_block[i].data_P_tb.Visibility = Visibility.Collapsed;
@@ -699,11 +696,11 @@ namespace mn2
                 else com_ptr = 96;
             }
             cur_status = 3;
-            // The reply tag 100 + Adress sends the answer to DataR.
-            if (type == 0){ MainWindow.md_serial.Send2PortD_COM(Adress, 3, (byte)(com_ptr), len, Protocol, com_num, Const.com_speed_mas[com_speed_id], (ushort)(100 + Adress)); }//Адрес 100 + Address
+            // The reply tag DEV_ASK_START + Adress sends the answer to DataR.
+            if (type == 0){ MainWindow.md_serial.Send2PortD_COM(Adress, 3, com_ptr, len, Protocol, com_num, Const.com_speed_mas[com_speed_id], (ushort)(REQ_ID.DEV_ASK_START + Adress)); }//Адрес 100 + Address
             else
             {
-                MainWindow.md_serial.Send2_IP_D(Adress, 3, (byte)(com_ptr), len, 0, IP_address, IP_port, (ushort)(100 + Adress));
+                MainWindow.md_serial.Send2_IP_D(Adress, 3, com_ptr, len, 0, IP_address, IP_port, (ushort)(REQ_ID.DEV_ASK_START + Adress));
             }
         }
         private void asking_timer_tick(object sender, EventArgs e)
@@ -920,13 +917,13 @@ namespace mn2
         /// <summary>
         /// The value is clamped to 0..100, because the ratios of ranges can fall outside it.
         /// </summary>
-        private void set_progr_bar(int iTmp)
+        private void set_progr_bar(int perc)
         {
-            if (iTmp < 0) iTmp = 0;
-            else if (iTmp > 100) iTmp = 100;
-            my_arc_control.PercTextBlock.Text = iTmp.ToString() + "%";
-            my_arc_control.progressBar1.Value = iTmp;
-            Arc_reding_progress = iTmp;
+            if (perc < 0) perc = 0;
+            else if (perc > 100) perc = 100;
+            my_arc_control.PercTextBlock.Text = perc.ToString() + "%";
+            my_arc_control.progressBar1.Value = perc;
+            Arc_reding_progress = perc;
         }
         /// <summary>
         /// Flushes the words already buffered into the grid before stopping, so that a stop by the
@@ -1115,11 +1112,11 @@ namespace mn2
                 // For example, 13 words with 4-word records keeps 12 and drops 1.
                 if (window_temp_list.Count % arc_record_size != 0)
                 {
-                    int i1 = window_temp_list.Count;
-                    i1 /= arc_record_size;
-                    i1 *= arc_record_size;
-                    int r_cnt = window_temp_list.Count - i1;
-                    window_temp_list.RemoveRange(i1, r_cnt);
+                    int whole_cnt = window_temp_list.Count;
+                    whole_cnt /= arc_record_size;
+                    whole_cnt *= arc_record_size;
+                    int r_cnt = window_temp_list.Count - whole_cnt;
+                    window_temp_list.RemoveRange(whole_cnt, r_cnt);
                 }
                 for (int i = 0; i < window_temp_list.Count; i += arc_record_size)
                 {
@@ -1192,11 +1189,11 @@ namespace mn2
             {
                 if (window_temp_list.Count % arc_record_size != 0)
                 {
-                    int i1 = window_temp_list.Count;
-                    i1 /= arc_record_size;
-                    i1 *= arc_record_size;
-                    int r_cnt = window_temp_list.Count - i1;
-                    window_temp_list.RemoveRange(i1, r_cnt);
+                    int whole_cnt = window_temp_list.Count;
+                    whole_cnt /= arc_record_size;
+                    whole_cnt *= arc_record_size;
+                    int r_cnt = window_temp_list.Count - whole_cnt;
+                    window_temp_list.RemoveRange(whole_cnt, r_cnt);
                 }
                 for (int i = 0; i < window_temp_list.Count; i += arc_record_size)
                 {
@@ -1398,9 +1395,9 @@ namespace mn2
                                     // next file.
                                     if (tag_len < 0)
                                     {
-                                        DateTime endfiletime = new DateTime();
-                                        endfiletime = arc_file_start_dt;
-                                        DateTime endfindtime = new DateTime();
+                                        DateTime file_start_time = new DateTime();
+                                        file_start_time = arc_file_start_dt;
+                                        DateTime block_end_time = new DateTime();
                                         // The time covered by records already in this block. For
                                         // example, 100 words left after the tag header, with a
                                         // 2-word record and a 1000 ms period, gives 100/2*1000 =
@@ -1408,9 +1405,9 @@ namespace mn2
                                         double msecs = _len - (i + 2);
                                         msecs /= arc_record_size;
                                         msecs *= arc_period;
-                                        endfindtime = endfiletime.AddMilliseconds(msecs);
-                                        DateTime wfinendwtime = new DateTime();
-                                        wfinendwtime = arc_file_start_dt;
+                                        block_end_time = file_start_time.AddMilliseconds(msecs);
+                                        DateTime last_rec_time = new DateTime();
+                                        last_rec_time = arc_file_start_dt;
                                         // f_len has already been reduced by this block, so adding
                                         // _len back gives the words after the tag header in the
                                         // whole file. One period is then subtracted so the time is
@@ -1418,14 +1415,14 @@ namespace mn2
                                         double ms = f_len + _len - (i + 2);
                                         ms /= arc_record_size;
                                         ms *= arc_period;
-                                        wfinendwtime = wfinendwtime.AddMilliseconds(ms);
-                                        wfinendwtime = wfinendwtime.AddMilliseconds(-arc_period);
+                                        last_rec_time = last_rec_time.AddMilliseconds(ms);
+                                        last_rec_time = last_rec_time.AddMilliseconds(-arc_period);
                                         my_arc_control.listBox1.Items.Add("Записей = " + ((f_len + _len - (i + 2)) / arc_record_size).ToString());
 
-                                        my_arc_control.listBox1.Items.Add("Расчетное время последней записи - " + wfinendwtime.ToString());
+                                        my_arc_control.listBox1.Items.Add("Расчетное время последней записи - " + last_rec_time.ToString());
                                         // The whole file ends before the requested start, so it is
                                         // skipped without reading any of its data.
-                                        if (wfinendwtime < ArcStartTime)
+                                        if (last_rec_time < ArcStartTime)
                                         {
                                             arc_read_stage = 4;
                                             SendArcReadingStage();
@@ -1434,9 +1431,9 @@ namespace mn2
                                         // The requested start falls inside the records already
                                         // received, so reading continues sequentially (stage 7)
                                         // from the matching offset.
-                                        if (ArcStartTime < endfindtime)
+                                        if (ArcStartTime < block_end_time)
                                         {
-                                            if (ArcStartTime < endfiletime)
+                                            if (ArcStartTime < file_start_time)
                                             {
                                                 double msec_zero = 0;
                                                 // msec_zero is 0 here, so the whole data payload of
@@ -1444,7 +1441,7 @@ namespace mn2
                                                 int n2 = i + 2 + (int)msec_zero;
 
                                                 for (; n2 < _len; n2++) window_temp_list.Add(data[n2]);
-                                                data_start_time = endfiletime;
+                                                data_start_time = file_start_time;
                                             }
                                             else
                                             {
@@ -1452,7 +1449,7 @@ namespace mn2
                                                 // into a word offset. For example, 5000 ms with a
                                                 // 1000 ms period and 2-word records gives 5/1*2 = 10
                                                 // words skipped in this block.
-                                                double msec_zero = (ArcStartTime - endfiletime).TotalMilliseconds;
+                                                double msec_zero = (ArcStartTime - file_start_time).TotalMilliseconds;
                                                 msec_zero /= arc_period;
                                                 msec_zero *= arc_record_size;
                                                 int n2 = i + 2 + (int)msec_zero;
@@ -1487,7 +1484,7 @@ namespace mn2
                                             // repeated 32767 steps through stage 9.
                                             if (msec_arc_start_point > 32767)
                                             {
-                                                arc_w_shift_STEP = (short)32767;
+                                                arc_w_shift_STEP = 32767;
                                                 arc_read_stage = 9;
                                             }
                                             else
@@ -1638,13 +1635,13 @@ namespace mn2
                         // ArcStartTime.
                         if (dev_type == DEV_TYPE.TERMODAT_INT)
                         {
-                            Boolean flg = true;
+                            Boolean slot_filled = true;
                             for (int i = 0; i < channels; i++)
                             {
                                 data_tmp[i] = MyCommonFunc.termdata2vals(data[i]);
-                                if (data[i] == 32767) flg = false;
+                                if (data[i] == 32767) slot_filled = false;
                             }
-                            if (flg)
+                            if (slot_filled)
                                 arc_read_stage = 3;
                             else
                             {
@@ -1667,15 +1664,15 @@ namespace mn2
                         }
                         else
                         {
-                            Boolean flg = true;
+                            Boolean slot_filled = true;
                             for (int i = 0; i < channels; i++)
                             {
                                 data_tmp[i] = MyCommonFunc.d2i16_to_f32(data[2 * i], data[2 * i + 1]);
-                                if (Single.IsNegativeInfinity(data_tmp[i])) flg = false;
+                                if (Single.IsNegativeInfinity(data_tmp[i])) slot_filled = false;
                             }
                             // Float devices have no SP/P registers, so stages 3 and 4 are skipped.
                             // The zero-filled SP/P arrays created at stage 0 are used.
-                            if (flg)
+                            if (slot_filled)
                                 arc_read_stage = 5;
                             else
                             {
@@ -1718,14 +1715,14 @@ namespace mn2
                         DateTime tp = new DateTime(data[0] + 2000, data[1], data[2], data[3], data[4], data[5]);
                         if (tp <= ArcEndTime && tp >= ArcStartTime)
                         {
-                            Boolean mf = false;
+                            Boolean already_listed = false;
                             // Stepping can land on a record already read, so records with a time
                             // stamp already in the list are skipped to avoid duplicates.
                             foreach (dev_data_struct ds in arc_dg_list)
                             {
-                                if (ds.DateTime_val == tp) mf = true;
+                                if (ds.DateTime_val == tp) already_listed = true;
                             }
-                            if (!mf)
+                            if (!already_listed)
                             {
                                 arctable_read_time = tp;
                                 // The same data_tmp arrays are passed for every record and
@@ -1972,8 +1969,8 @@ namespace mn2
         }
         /// <summary>
         /// Sends the device request that matches archive and arc_read_stage. Every reply uses the
-        /// tag 356 + Adress, so it reaches ArcReaderHandler rather than DataR, which uses 100 +
-        /// Adress.
+        /// tag DEV_ARC_START + Adress, so it reaches ArcReaderHandler rather than DataR, which uses
+        /// DEV_ASK_START + Adress.
         /// </summary>
         private void SendArcReadingStage(bool retry = false)
         {
@@ -1992,35 +1989,35 @@ namespace mn2
                     tm[4] = (Int16)(ArcStartTime.Minute);
                     tm[5] = (Int16)(ArcStartTime.Second);
 
-                    if (type == 0) MainWindow.md_serial.Send2PortD_array_COM(Adress, 16, 326, 6, tm, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D_array(Adress, 16, 326, 6, tm, protocol, IP_address, IP_port,(UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_array_COM(Adress, 16, 326, 6, tm, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D_array(Adress, 16, 326, 6, tm, protocol, IP_address, IP_port,(UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 1)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 289, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 289, 1, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 289, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 289, 1, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 2)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 274, 8, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 274, 8, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 274, 8, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 274, 8, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 3)
                 {
                     // Count −1 appears to step the file pointer back, as opposed to +1 in stage 4.
-                    // The shown code never sets stage 3 for this archive.
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 288, -1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 288, -1, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    // Nothing sets stage 3 for this archive.
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 288, -1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 288, -1, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 4)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 288, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 288, 1, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 288, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 288, 1, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 5)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 298, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 298, 1, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 298, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 298, 1, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 6)
                 {
@@ -2029,26 +2026,26 @@ namespace mn2
                     if (f_len < 127) num2read = (Int16)f_len;
                     else num2read = 127;
 
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 144, num2read, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 144, num2read, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 144, num2read, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 144, num2read, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 7)
                 {
                     if (f_len < 127) num2read = (Int16)f_len;
                     else num2read = 127;
 
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 144, num2read, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 144, num2read, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 144, num2read, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 144, num2read, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 8)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 292, arc_w_shift_STEP, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 292, arc_w_shift_STEP, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 292, arc_w_shift_STEP, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 292, arc_w_shift_STEP, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 9)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 292, arc_w_shift_STEP, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 292, arc_w_shift_STEP, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 292, arc_w_shift_STEP, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 292, arc_w_shift_STEP, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
             }//archive == 1
             else if (archive == 0)//arctable_TS stage
@@ -2056,8 +2053,8 @@ namespace mn2
                 short num;
                 if (arc_read_stage == 0)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 332, 0, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 332, 0, Protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 332, 0, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 332, 0, Protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 1)
                 {
@@ -2071,34 +2068,34 @@ namespace mn2
                     // The backward cursor starts at the requested end time.
                     arctable_read_time = ArcEndTime;
 
-                    if (type == 0) MainWindow.md_serial.Send2PortD_array_COM(Adress, 16, 326, 6, tm, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D_array(Adress, 16, 326, 6, tm, Protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_array_COM(Adress, 16, 326, 6, tm, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D_array(Adress, 16, 326, 6, tm, Protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 2)
                 {
                     num = Channels;
                     num *= (short)chan_read_size;
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 144, num, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 144, num, Protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 144, num, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 144, num, Protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 3)
                 {
                     num = Channels;
                     num *= (short)chan_read_size;
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 208, num, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 208, num, Protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 208, num, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 208, num, Protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 4)
                 {
                     num = Channels;
                     num *= (short)chan_read_size;
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 256, num, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 256, num, Protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 256, num, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 256, num, Protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 5)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 326, 6, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 326, 6, Protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 326, 6, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 326, 6, Protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 6)
                 {
@@ -2111,8 +2108,8 @@ namespace mn2
                     arc_period = num2read_time * 1000;
                     num2read_time *= -1;
                     arctable_read_time = arctable_read_time.AddSeconds(num2read_time);
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 332, num2read_time, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 332, num2read_time, Protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 332, num2read_time, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 332, num2read_time, Protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
             }//
             else if (archive == 2)
@@ -2127,45 +2124,45 @@ namespace mn2
                     tm[4] = (Int16)(ArcStartTime.Minute);
                     tm[5] = (Int16)(ArcStartTime.Second);
 
-                    if (type == 0) MainWindow.md_serial.Send2PortD_array_COM(Adress, 16, 326, 6, tm, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D_array(Adress, 16, 326, 6, tm, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_array_COM(Adress, 16, 326, 6, tm, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D_array(Adress, 16, 326, 6, tm, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 1)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 289, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 289, 1, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 289, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 289, 1, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 2)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 276, 11, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 276, 11, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 276, 11, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 276, 11, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 3)
                 {
                     num2read = 127;
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 144, num2read, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 144, num2read, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 144, num2read, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 144, num2read, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 4)
                 {
                     num2read = 127;
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 292, num2read, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 292, num2read, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 292, num2read, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 292, num2read, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 5)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 296, 4, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 296, 4, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 296, 4, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 296, 4, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 6)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 287, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 287, 1, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 3, 287, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 3, 287, 1, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
                 else if (arc_read_stage == 7)
                 {
-                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 288, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(356 + Adress));
-                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 288, 1, protocol, IP_address, IP_port, (UInt16)(356 + Adress));
+                    if (type == 0) MainWindow.md_serial.Send2PortD_COM(Adress, 6, 288, 1, Protocol, com_num, Const.com_speed_mas[com_speed_id], (UInt16)(REQ_ID.DEV_ARC_START + Adress));
+                    else MainWindow.md_serial.Send2_IP_D(Adress, 6, 288, 1, protocol, IP_address, IP_port, (UInt16)(REQ_ID.DEV_ARC_START + Adress));
                 }
             }
             return;
@@ -2355,7 +2352,7 @@ namespace mn2
             {
                 OleDbCommand sql_cmd = new OleDbCommand(sql1, my_connection);
                 sql_cmd.Parameters.Add("@dt", OleDbType.Date).Value = dt;
-                sql_cmd.Parameters.AddWithValue("@units", Const.meas_arr_str[(byte)meas_units]);
+                sql_cmd.Parameters.AddWithValue("@units", Const.meas_arr_str[meas_units]);
                 sql_cmd.ExecuteNonQuery();
             }
             catch (Exception e5)
@@ -2386,18 +2383,17 @@ namespace mn2
         {
             if (Properties.Settings.Default.db_en)
             {
-                Boolean db_exist = false;
+                Boolean db_created = false;
                 if (!File.Exists(Properties.Settings.Default.db_path_str + db_name))
                 {
-                    // db_exist here means "new file extracted", not "file already exists".
-                    if (MyCommonFunc.extract_new_db(db_name)) db_exist = true;
+                    if (MyCommonFunc.extract_new_db(db_name)) db_created = true;
                 }
                 string cf_str = @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Properties.Settings.Default.db_path_str + db_name;
                 my_connection = new OleDbConnection(cf_str);
                 try
                 {
                     my_connection.Open();
-                    if (db_exist)
+                    if (db_created)
                     {
                         OleDbCommand sql_cmd = new OleDbCommand("CREATE TABLE Data (dt DATETIME," + sql_string_create(), my_connection);
                         sql_cmd.ExecuteNonQuery();

@@ -161,19 +161,19 @@ namespace mn2
         public void type_Val(int chan, int type)
         {
             LineSeries tmp = (LineSeries)my_chart.Plot1.Series.ElementAt(chan * ser_step);
-            my_chart.DotTypeBox_SelectionChanged(tmp, type);
+            my_chart.set_marker_type(tmp, type);
             chan_ls_marker_type[chan] = type;
         }
         public void type_SP(int chan, int type)
         {
             LineSeries tmp = my_chart.Plot1.Series.ElementAt(chan * 3 + 1) as LineSeries;
-            my_chart.DotTypeBox_SelectionChanged(tmp, type);
+            my_chart.set_marker_type(tmp, type);
             SP_ls_marker_type[chan] = type;
         }
         public void type_P(int chan, int type)
         {
             LineSeries tmp = my_chart.Plot1.Series.ElementAt(chan * 3 + 2) as LineSeries;
-            my_chart.DotTypeBox_SelectionChanged(tmp, type);
+            my_chart.set_marker_type(tmp, type);
             P_ls_marker_type[chan] = type;
         }
         /// <summary>
@@ -446,7 +446,7 @@ namespace mn2
                 ls1.MarkerSize = chan_ls_marker_size[i];
                 ls1.Title = "Канал " + (i + 1).ToString();
                 my_chart.Plot1.Series.Add(ls1);
-                my_chart.DotTypeBox_SelectionChanged(ls1, chan_ls_marker_type[i]);
+                my_chart.set_marker_type(ls1, chan_ls_marker_type[i]);
                 for_chart_ctrl[i] = new ForChartCtrl(this, i, 0, chan_ls_marker_type[i], chan_ls_marker_size[i]);
                 for_chart_ctrl[i].text_b1.Text = "Канал " + (i + 1).ToString();
                 for_chart_ctrl[i].check_b1.Margin = new Thickness(5);
@@ -468,7 +468,7 @@ namespace mn2
                     ls2.MarkerFill = SP_colors[i];
                     ls2.MarkerSize = SP_ls_marker_size[i];
                     my_chart.Plot1.Series.Add(ls2);
-                    my_chart.DotTypeBox_SelectionChanged(ls2, SP_ls_marker_type[i]);
+                    my_chart.set_marker_type(ls2, SP_ls_marker_type[i]);
                     for_chart_ctrl_SP[i] = new ForChartCtrl(this, i, 1, SP_ls_marker_type[i], SP_ls_marker_size[i]);
                     for_chart_ctrl_SP[i].text_b1.Text = "Канал " + (i + 1).ToString() + "(SP)";
                     for_chart_ctrl_SP[i].check_b1.Margin = new Thickness(5);
@@ -489,7 +489,7 @@ namespace mn2
                     ls3.Color = P_colors[i];
                     ls3.MarkerFill = P_colors[i];
                     my_chart.Plot1.Series.Add(ls3);
-                    my_chart.DotTypeBox_SelectionChanged(ls3, P_ls_marker_type[i]);
+                    my_chart.set_marker_type(ls3, P_ls_marker_type[i]);
                     for_chart_ctrl_P[i] = new ForChartCtrl(this, i, 2, P_ls_marker_type[i], P_ls_marker_size[i]);
                     for_chart_ctrl_P[i].text_b1.Text = "Канал " + (i + 1).ToString() + "(P)";
                     for_chart_ctrl_P[i].check_b1.Margin = new Thickness(5);

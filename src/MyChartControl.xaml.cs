@@ -225,7 +225,7 @@ namespace mn2
             plot_log_Y_axis.MajorGridlineStyle = LineStyle.None;
             plot_log_Y_axis.MinorGridlineStyle = LineStyle.None;
         }
-        public void DotTypeBox_SelectionChanged(LineSeries ls, int idx)
+        public void set_marker_type(LineSeries ls, int idx)
         {
             // 1 is Circle, 2 is Square, 3 is Triangle; any other index means no markers.
             if (idx == 1) ls.MarkerType = OxyPlot.MarkerType.Circle;
